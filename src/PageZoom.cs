@@ -1,0 +1,45 @@
+using valvivex.logger;
+using CefSharp;
+using CefSharp.WinForms;
+using System;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+
+namespace EldaBex
+{
+    [ComVisible(false)]
+    public class PageZoom
+    {
+        public event EventHandler<DoubleEvents> OnCurrentLevelChange;
+        /// <summary>
+        /// Returns 0 at once; the real level plus step arrives later through OnCurrentLevelChange.
+        /// </summary>
+        public double GetCurrentLevel(ChromiumWebBrowser browser, double step)
+        {
+            double currentLevel = 0;
+            try
+            {
+                browser.GetZoomLevelAsync()
+                .ContinueWith(previous =>
+                {
+                    if (previous.IsCompleted)
+                    {
+                        currentLevel = previous.Result;
+                        OnCurrentLevelChange?.Invoke(this, new DoubleEvents(currentLevel + step));
+                    }
+                    else
+                    {
+                        // Thrown inside the continuation, so the catch below never sees it.
+                        throw new InvalidOperationException("Unexpected failure of GetZoomLevelAsync", previous.Exception);
+                    }
+                }, TaskContinuationOptions.ExecuteSynchronously);
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(ex, false);
+            }
+
+            return currentLevel;
+        }
+    }
+}

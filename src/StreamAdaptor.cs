@@ -1,0 +1,213 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+
+namespace EldaBex
+{
+    /// <summary>
+    ///    Adaptér, který zpřístupňuje COM <see cref="IStream"/> jako <see cref="System.IO.Stream"/>.
+    /// </summary>
+    /// <uses>System.IO.Stream</uses>
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public class StreamAdaptor : Stream
+    {
+        /// <summary>
+        ///    Zapouzdřená instance IStream.
+        /// </summary>
+        private IStream inner;
+
+        /// <summary>
+        /// Nothing here releases the wrapped IStream, so its lifetime stays with the caller.
+        /// </summary>
+        public StreamAdaptor(IStream stream)
+        {
+            this.inner = stream;
+        }
+
+        /// <summary>
+        ///    Informace, zda lze číst.
+        /// </summary>
+        public override bool CanRead
+        {
+            get { return true; }
+        }
+
+        /// <summary>
+        ///    Informace, zda lze měnit pozici v proudu.
+        /// </summary>
+        public override bool CanSeek
+        {
+            // Reported as not seekable, so stream consumers do not rely on Length or Position,
+            // which both throw.
+            get { return false; }
+        }
+
+        /// <summary>
+        ///    Informace, zda lze zapisovat.
+        /// </summary>
+        public override bool CanWrite
+        {
+            get { return true; }
+        }
+
+        /// <summary>
+        ///    Potvrdí zapsaná data do zapouzdřeného IStream.
+        /// </summary>
+        public override void Flush()
+        {
+            // Zero is STGC_DEFAULT, the plain commit mode of IStream.Commit.
+            inner.Commit(0);
+        }
+
+        /// <summary>
+        ///    Délka proudu. Není podporována.
+        /// </summary>
+        public override long Length
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        /// <summary>
+        ///    Pozice v proudu. Není podporována.
+        /// </summary>
+        public override long Position
+        {
+            get { throw new NotImplementedException(); }
+            set { throw new NotImplementedException(); }
+        }
+
+        /// <summary>
+        ///    Čtením se získají data ze zapouzdřeného IStream.
+        /// </summary>
+        /// <param name="buffer">
+        ///    Buffer, do kterého se data načtou.
+        /// </param>
+        /// <param name="offset">
+        ///    Musí být nula.
+        /// </param>
+        /// <param name="count">
+        ///    Počet bajtů, které mají být čteny.
+        /// </param>
+        /// <returns>
+        ///    Počet načtených bajtů.
+        /// </returns>
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            int nextByte = 0;
+
+            if (offset != 0) throw new ArgumentException("musi byt nula", "offset");
+            // A zero pointer tells IStream.Read not to report the byte count, so pcbRead stays
+            // zero and the count is worked out from the data below.
+            IntPtr pcbRead = new IntPtr(0);
+
+            // The whole buffer is zeroed first so the zero-byte search below cannot pick up bytes
+            // left from an earlier call.
+            System.Array.Clear(buffer, 0, buffer.Length);
+            try
+            {
+                // Čtení ze zapouzdřeného IStreamu
+                inner.Read(buffer, count, pcbRead);
+
+                // hledání nulového znaku uvnitř
+                nextByte = pcbRead.ToInt32();
+                if (nextByte == 0)
+                {
+                    // The count is the position of the first zero byte. For example, 5 bytes of
+                    // text read into a 4096-byte buffer give 5. Data that itself holds a zero byte
+                    // is cut short there.
+                    nextByte = Array.IndexOf<byte>(buffer, 0);
+                    if (nextByte == -1)
+                    {
+                        // No zero byte means the buffer was filled completely.
+                        nextByte = buffer.Length;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                // Read errors are logged and not rethrown, and the method then returns 0, which
+                // stream readers treat as end of stream.
+                valvivex.logger.Logger.Exception(ex, false);
+            }
+            return nextByte;
+        }
+
+        /// <summary>
+        ///    Přesune se na určitou pozici v proudu.
+        /// </summary>
+        /// <param name="offset">
+        ///    Posun vůči výchozímu bodu.
+        /// </param>
+        /// <param name="origin">
+        ///    Výchozí bod posunu.
+        /// </param>
+        /// <returns>
+        ///    64 bit dlouhé celé číslo.
+        /// </returns>
+        public override long Seek(long offset, SeekOrigin origin)
+        {
+            // These values match the COM STREAM_SEEK constants expected by IStream.Seek.
+            const int STREAM_SEEK_SET = 0;
+            const int STREAM_SEEK_CUR = 1;
+            const int STREAM_SEEK_END = 2;
+
+            int dwOrigin;
+            switch (origin)
+            {
+                case SeekOrigin.Begin:
+                    dwOrigin = STREAM_SEEK_SET;
+                    break;
+                case SeekOrigin.Current:
+                    dwOrigin = STREAM_SEEK_CUR;
+                    break;
+                case SeekOrigin.End:
+                    dwOrigin = STREAM_SEEK_END;
+                    break;
+                default:
+                    throw new ArgumentException("Neplatný parametr origin", "origin");
+            }
+            IntPtr plibNewPosition;
+            plibNewPosition = new IntPtr(0);
+            inner.Seek(offset, dwOrigin, plibNewPosition);
+            return plibNewPosition.ToInt64();
+        }
+
+        /// <summary>
+        ///    Změna délky proudu. Není podporována.
+        /// </summary>
+        public override void SetLength(long value)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        ///    Zápisem se předají data do zapouzdřeného IStream.
+        /// </summary>
+        /// <param name="buffer">
+        ///    Buffer s daty k zápisu.
+        /// </param>
+        /// <param name="offset">
+        ///    Pozice v bufferu, od které se zapisuje.
+        /// </param>
+        /// <param name="count">
+        ///    Počet bajtů, které mají být zapsány.
+        /// </param>
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            if (count <= offset) return;
+            if (offset > 0)
+            {
+                // IStream.Write has no offset parameter, so the requested slice is copied into its
+                // own array first.
+                byte[] data = new byte[count];
+                System.Array.Copy(buffer, offset, data, 0, data.Length);
+                inner.Write(data, data.Length, IntPtr.Zero);
+            }
+            else
+            {
+                inner.Write(buffer, count, IntPtr.Zero);
+            }
+        }
+    }
+}
