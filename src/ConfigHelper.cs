@@ -19,7 +19,7 @@ namespace EldaBex
 		/// <param name="fieldName"></param>
 		/// <param name="defaultValue"></param>
 		/// <returns></returns>
-		public static string LoadString(string fieldName, string defaultValue)
+		public static string LoadString(string fieldName, string defaultValue = null)
 		{
 			// Returns the default when the key is missing; an empty value is returned as empty.
 			return ConfigurationManager.AppSettings[fieldName] ?? defaultValue;

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Xml;
 using CefSharp;
 using CefSharp.WinForms;
-using Helpers = valvivex.Helpers;
 
 namespace EldaBex
 {

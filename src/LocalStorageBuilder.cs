@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using System.Xml;
 
 using valvivex.logger;
-using valvivex.dbaccess;
 
 namespace EldaBex
 {

@@ -1,5 +1,3 @@
-using VALVIVEX.WF.Service.Interop;
-using valvivex.dbaccess;
 using valvivex.logger;
 using System.Drawing;
 using System.Runtime.InteropServices;

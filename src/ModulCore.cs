@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Xml;
 using System.Diagnostics;
 using valvivex.logger;
-using valvivex.dbaccess;
 
 namespace EldaBex
 {

@@ -13,10 +13,8 @@ using System.Collections.Generic;
 using valvivex.logger;
 
 using CefSharp;
-using CefSharp.Enums;
 using CefSharp.WinForms;
 using EldaBex.Tools;
-using EldaBex.Stream;
 using ColorSlider;
 using System.Runtime.InteropServices.ComTypes;
 
@@ -55,7 +53,7 @@ namespace EldaBex
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Panel pnlToolButtons;
         private System.Windows.Forms.Panel pnlDesk;
-        private BrowserToolBarSettings toolBarSettings;
+        private ValvivexWebBrowserSettings toolBarSettings;
         private System.Windows.Forms.Panel plnProgressBar;
         private System.Windows.Forms.ProgressBar pb;
         private System.Windows.Forms.Panel pnlChromium;
@@ -652,7 +650,7 @@ namespace EldaBex
 
         #region event, handlers
 
-        private void OnHomeButtonClick(object sender, EventArgs e)
+        private void OnHomeButtonClick()
         {
             Navigate(HomeAddress);
             HomeButtonClick?.Invoke(HomeAddress);
@@ -980,7 +978,7 @@ namespace EldaBex
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ValvivexWebBrowserControl));
             this.pnlToolButtons = new System.Windows.Forms.Panel();
-            this.toolBarSettings = new BrowserToolBarSettings();
+            this.toolBarSettings = new ValvivexWebBrowserSettings();
             this.pnlDesk = new System.Windows.Forms.Panel();
             this.pnlBottom = new System.Windows.Forms.Panel();
             this.lblReset = new System.Windows.Forms.Label();

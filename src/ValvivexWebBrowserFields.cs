@@ -35,7 +35,7 @@ namespace EldaBex
 
         protected int disposeSignaled = 0;
         protected ProxyOptions ProxyOption { get; set; }
-        protected BrowserToolBarSettings ToolBarSettings { get; set; }
+        protected ValvivexWebBrowserSettings ToolBarSettings { get; set; }
 		public XsltTransform Xslt { get; set; } = new XsltTransform();
         protected ValvivexDownloadHandler DownloadHandler { get; set; }
 

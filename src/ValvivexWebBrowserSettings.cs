@@ -5,6 +5,8 @@ namespace EldaBex
     using System.Drawing;
     using System.Runtime.InteropServices;
     using System.Windows.Forms;
+    using System.Xml;
+    using CefSharp.WinForms;
 
     /// <summary>
     /// User control hosting the navigation bar. Each button press is raised as an event for the
@@ -123,6 +125,11 @@ namespace EldaBex
             }
         }
 
+        public bool AddressBoxEnabled
+        {
+            get { return teAddress.Enabled; }
+        }
+
         public bool ButtonRefreshEnabled
         {
             get { return btnRefresh.Enabled; }
@@ -168,15 +175,15 @@ namespace EldaBex
                 if (value == buttonStyle.bsText)
                 {
                     btnBack.ImageList = null;
-                    btnBack.Text = ValvivexWebBrowserResources.ButtonBackCaption;
+                    btnBack.Text = BrowserResources.ButtonBackCaption;
                     btnPrev.ImageList = null;
-                    btnPrev.Text = ValvivexWebBrowserResources.ButtonForewardCaption;
+                    btnPrev.Text = BrowserResources.ButtonForewardCaption;
                     btnRefresh.ImageList = null;
-                    btnRefresh.Text = ValvivexWebBrowserResources.ButtonRefreshCaption;
+                    btnRefresh.Text = BrowserResources.ButtonRefreshCaption;
                     btnHome.ImageList = null;
-                    btnHome.Text = ValvivexWebBrowserResources.ButtonHomeCaption;
+                    btnHome.Text = BrowserResources.ButtonHomeCaption;
                     btnGo.ImageList = null;
-                    btnGo.Text = ValvivexWebBrowserResources.ButtonGoCaption;
+                    btnGo.Text = BrowserResources.ButtonGoCaption;
                 }
                 if (value == buttonStyle.bsIcon)
                 {
@@ -219,12 +226,54 @@ namespace EldaBex
             InitializeComponent();
             // Delays are in milliseconds.
             var toolTip = new ToolTip {AutoPopDelay = 1000, InitialDelay = 500, ReshowDelay = 500, ShowAlways = true};
-            toolTip.SetToolTip(btnBack, ValvivexWebBrowserResources.ButtonBackShortHint);
-            toolTip.SetToolTip(btnPrev, ValvivexWebBrowserResources.ButtonForewardShortHint);
-            toolTip.SetToolTip(btnRefresh, ValvivexWebBrowserResources.ButtonRefreshShortHint);
-            toolTip.SetToolTip(btnHome, ValvivexWebBrowserResources.ButtonHomeShortHint);
-            toolTip.SetToolTip(btnGo, ValvivexWebBrowserResources.ButtonGoShortHint);
-            toolTip.SetToolTip(teAddress, ValvivexWebBrowserResources.AddressBoxShortHint);
+            toolTip.SetToolTip(btnBack, BrowserResources.ButtonBackShortHint);
+            toolTip.SetToolTip(btnPrev, BrowserResources.ButtonForewardShortHint);
+            toolTip.SetToolTip(btnRefresh, BrowserResources.ButtonRefreshShortHint);
+            toolTip.SetToolTip(btnHome, BrowserResources.ButtonHomeShortHint);
+            toolTip.SetToolTip(btnGo, BrowserResources.ButtonGoShortHint);
+            toolTip.SetToolTip(teAddress, BrowserResources.AddressBoxShortHint);
+        }
+
+        /// <summary>
+        /// Back, Forward and Refresh act on the given browser.
+        /// </summary>
+        public void InitBrowser(ChromiumWebBrowser browser)
+        {
+            OnButtonBackClick += () => browser.Back();
+            OnButtonPrevClick += () => browser.Forward();
+            OnButtonRefreshClick += () => browser.Reload();
+        }
+
+        /// <summary>
+        /// Each part is shown when its attribute of browser_param/browser/addressBar is true; an
+        /// absent attribute leaves it hidden. Go needs the address box, so that is set first.
+        /// </summary>
+        public void LoadSetting(XmlDocument xmlParam)
+        {
+            const string path = "browser_param/browser/addressBar";
+            bool back = XmlTool.SelectAttribute(xmlParam, path, "back").GetValueOrDefault();
+            bool forward = XmlTool.SelectAttribute(xmlParam, path, "forward").GetValueOrDefault();
+            bool refresh = XmlTool.SelectAttribute(xmlParam, path, "refresh").GetValueOrDefault();
+            bool home = XmlTool.SelectAttribute(xmlParam, path, "home").GetValueOrDefault();
+            bool address = XmlTool.SelectAttribute(xmlParam, path, "address").GetValueOrDefault();
+            ButtonBackVisible = back;
+            ButtonForwardVisible = forward;
+            ButtonRefreshVisible = refresh;
+            ButtonHomeVisible = home;
+            AddressBoxVisible = address;
+            // Not through ButtonGoVisible: the address box's Visible reads false until shown.
+            btnGo.Visible = address && XmlTool.SelectAttribute(xmlParam, path, "go").GetValueOrDefault();
+            showingNavigatePanel = back || forward || refresh || home || address;
+        }
+
+        private bool showingNavigatePanel;
+
+        /// <summary>
+        /// Whether LoadSetting set any part to show; Visible of a control not yet shown reads false.
+        /// </summary>
+        public bool IsShowingNavigatePanel()
+        {
+            return showingNavigatePanel;
         }
 
         /// <summary>
