@@ -119,7 +119,8 @@ namespace CefSharp.WinForms
             base.OnHandleCreated(e);
             var address = pending;
             pending = null;
-            if (address != null) Post(() => Navigate(address, true));
+            // Chromium creates its browser with the handle and loads once the message loop runs.
+            if (address != null) BeginInvoke((Action)(() => Post(() => Navigate(address, true))));
         }
 
         protected override void Dispose(bool disposing)
@@ -158,6 +159,7 @@ namespace CefSharp.WinForms
             var code = CefErrorCode.None;
             int status = 200;
             SetLoading(true);
+            HttpWebResponse response = null;
             if (address != "about:blank")
             {
                 var request = new CefRequest(address);
@@ -171,7 +173,7 @@ namespace CefSharp.WinForms
                         html = File.ReadAllText(uri.LocalPath);
                     else
                     {
-                        var response = Send(request);
+                        response = Send(request);
                         status = (int)response.StatusCode;
                         if (IsDownload(response))
                         {
@@ -179,10 +181,6 @@ namespace CefSharp.WinForms
                             SetLoading(false);
                             return;
                         }
-                        using (response)
-                        using (var reader = new StreamReader(response.GetResponseStream()))
-                            html = reader.ReadToEnd();
-                        if (status >= 400) { code = CefErrorCode.HttpError; error = "ERR_HTTP_RESPONSE_CODE_FAILURE"; }
                     }
                 }
                 catch (IOException) { code = CefErrorCode.FileNotFound; error = "ERR_FILE_NOT_FOUND"; }
@@ -195,9 +193,21 @@ namespace CefSharp.WinForms
                 history.Add(address);
                 index = history.Count - 1;
             }
+            // The navigation commits when the response starts, as in Chromium; the body follows.
             Address = address;
             FrameLoadStart?.Invoke(this, new FrameLoadStartEventArgs(frame, address));
             AddressChanged?.Invoke(this, new AddressChangedEventArgs(address));
+            if (response != null)
+            {
+                try
+                {
+                    using (response)
+                    using (var reader = new StreamReader(response.GetResponseStream()))
+                        html = reader.ReadToEnd();
+                    if (status >= 400) { code = CefErrorCode.HttpError; error = "ERR_HTTP_RESPONSE_CODE_FAILURE"; }
+                }
+                catch (Exception ex) when (ex is IOException || ex is WebException) { code = CefErrorCode.ConnectionFailed; error = "ERR_CONNECTION_FAILED: " + ex.Message; }
+            }
             if (error != null)
                 LoadError?.Invoke(this, new LoadErrorEventArgs(frame, code, error, address));
             Source = html;

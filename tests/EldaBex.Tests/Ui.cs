@@ -65,3 +65,84 @@ namespace EldaBex.Tests
             $"<browser_param><form><modal>0</modal>{form}</form><browser>{browser}</browser></browser_param>";
     }
 }
+
+namespace EldaBex.Tests
+{
+    using System.Collections.Concurrent;
+    using System.Collections.Generic;
+    using System.Net;
+    using System.Reflection;
+    using System.Text;
+
+    /// <summary>A loopback HTTP server that records what it receives and answers from a handler.</summary>
+    sealed class Server : IDisposable
+    {
+        private readonly HttpListener listener = new HttpListener();
+        public readonly ConcurrentQueue<HttpListenerRequest> Requests = new ConcurrentQueue<HttpListenerRequest>();
+        public string Url { get; }
+
+        public Server(Action<HttpListenerContext> handler)
+        {
+            int port = 20000 + new Random().Next(20000);
+            Url = $"http://127.0.0.1:{port}/";
+            listener.Prefixes.Add(Url);
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    try
+                    {
+                        var context = listener.GetContext();
+                        Requests.Enqueue(context.Request);
+                        ThreadPool.QueueUserWorkItem(_ => { try { handler(context); context.Response.Close(); } catch { } });
+                    }
+                    catch { return; }
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public static void Send(HttpListenerContext context, string body, string type = "text/html", int status = 200)
+        {
+            var bytes = Encoding.UTF8.GetBytes(body);
+            context.Response.StatusCode = status;
+            context.Response.ContentType = type;
+            context.Response.ContentLength64 = bytes.Length;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+        }
+
+        public void Dispose() { listener.Stop(); listener.Close(); }
+    }
+
+    /// <summary>A browser opened through ComStarter.ShowBrowserStrWithHandle, as a host opens it.</summary>
+    sealed class Browser : IDisposable
+    {
+        public readonly ComStarter Starter = new ComStarter();
+        public readonly EldaBexForm Form;
+        public ValvivexWebBrowserControl Web => Form.web;
+        public CefSharp.WinForms.ChromiumWebBrowser Chromium => Form.web.Chromium;
+
+        public Browser(string browserXml, string formXml = "", string waitFor = null)
+        {
+            Starter.ShowBrowserStrWithHandle(Ui.Param(browserXml, formXml), out _);
+            Form = Ui.OpenForm<EldaBexForm>();
+            if (waitFor != null) Loaded(waitFor);
+        }
+
+        /// <summary>Waits until the browser shows an address ending with the text and is done loading.</summary>
+        public void Loaded(string end) => Ui.WaitFor(() => Chromium.Address.EndsWith(end) && !Chromium.IsLoading);
+
+        public void Dispose()
+        {
+            Ui.WaitFor(() => Form.web == null || !Chromium.IsLoading);
+            Form.Close();
+            Starter.Dispose();
+        }
+
+        /// <summary>A private part of the control or its toolbar, as a user reaches it on the screen.</summary>
+        public static T Part<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
+
+        public ValvivexWebBrowserSettings ToolBar => Part<ValvivexWebBrowserSettings>(Web, "toolBarSettings");
+    }
+}
