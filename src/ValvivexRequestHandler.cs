@@ -75,7 +75,7 @@ namespace EldaBex
                 Tools.Xml xml = new Tools.Xml(value);
                 try
                 {
-                    foreach (XmlElement xn in xml.SelectNodes("Root/localStorage/add"))
+                    foreach (XmlElement xn in xml.SelectNodes("*/localStorage/add"))
                     {
                         // Keys match case-insensitively; "user" and "username" both set the user
                         // name, and a later match overwrites an earlier one.

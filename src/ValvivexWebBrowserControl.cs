@@ -302,6 +302,9 @@ namespace EldaBex
                         string dataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                         settings.CefCommandLineArgs.Add("user-data-dir", $"{dataPath}/EldaBexData");
 
+                        ProxyOption = Proxy.SetProxy(xmlParam);
+                        Proxy.FromProxyInformation(settings, ProxyOption);
+
                         LoggerParams[] lp = new LoggerParams[settings.CefCommandLineArgs.Count];
                         var i = 0;
                         foreach (KeyValuePair<string, string> item in settings.CefCommandLineArgs)

@@ -146,3 +146,28 @@ namespace EldaBex.Tests
         public ValvivexWebBrowserSettings ToolBar => Part<ValvivexWebBrowserSettings>(Web, "toolBarSettings");
     }
 }
+
+namespace EldaBex.Tests
+{
+    using System.Runtime.InteropServices;
+    using System.Runtime.InteropServices.ComTypes;
+
+    /// <summary>A host's IStream over a byte array.</summary>
+    sealed class HostStream : IStream
+    {
+        private readonly MemoryStream data;
+        public HostStream(string text = "") { data = new MemoryStream(); var b = System.Text.Encoding.UTF8.GetBytes(text); data.Write(b, 0, b.Length); data.Position = 0; }
+        public string Text => System.Text.Encoding.UTF8.GetString(data.ToArray());
+        public void Read(byte[] pv, int cb, IntPtr pcbRead) { int n = data.Read(pv, 0, cb); if (pcbRead != IntPtr.Zero) Marshal.WriteInt32(pcbRead, n); }
+        public void Write(byte[] pv, int cb, IntPtr pcbWritten) { data.Write(pv, 0, cb); if (pcbWritten != IntPtr.Zero) Marshal.WriteInt32(pcbWritten, cb); }
+        public void Seek(long dlibMove, int dwOrigin, IntPtr plibNewPosition) { long p = data.Seek(dlibMove, (SeekOrigin)dwOrigin); if (plibNewPosition != IntPtr.Zero) Marshal.WriteInt64(plibNewPosition, p); }
+        public void SetSize(long libNewSize) => data.SetLength(libNewSize);
+        public void CopyTo(IStream pstm, long cb, IntPtr pcbRead, IntPtr pcbWritten) => throw new NotSupportedException();
+        public void Commit(int grfCommitFlags) { }
+        public void Revert() { }
+        public void LockRegion(long libOffset, long cb, int dwLockType) { }
+        public void UnlockRegion(long libOffset, long cb, int dwLockType) { }
+        public void Stat(out System.Runtime.InteropServices.ComTypes.STATSTG pstatstg, int grfStatFlag) => pstatstg = new System.Runtime.InteropServices.ComTypes.STATSTG { cbSize = data.Length };
+        public void Clone(out IStream ppstm) => throw new NotSupportedException();
+    }
+}
