@@ -438,7 +438,7 @@ namespace EldaBex
 
             try
             {
-                FormPreferencesWrapper.BrowserReferenceSetAndSave(PageUrl,
+                FormPreferencesWrapper.BrowserReferenceSetAndSave(Chromium.Address,
                      "browser_zoom", ConversionHelper.ToString((float)value));
             }
             finally

@@ -102,6 +102,7 @@ namespace EldaBex.Tests
             {
                 Assert.False(Browser.Part<Panel>(b.Web, "pnlToolButtons").Visible);
                 Assert.False(b.Web.NavigateBarVisible);
+                Assert.False(Browser.Part<Panel>(b.Web, "pnlBottom").Visible);
             }
         }
 

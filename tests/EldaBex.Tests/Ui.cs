@@ -31,6 +31,16 @@ namespace EldaBex.Tests
             while (watch.ElapsedMilliseconds < milliseconds) { Application.DoEvents(); Thread.Sleep(10); }
         }
 
+        /// <summary>Calls a protected method, as Windows Forms calls it for a message or input.</summary>
+        public static void Call(object target, string method, params object[] args) =>
+            target.GetType().GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null,
+                args.Select(a => a.GetType()).ToArray(), null).Invoke(target, args);
+
+        /// <summary>The window message Windows sends when a system menu item is chosen.</summary>
+        public static void SysCommand(Form form, int id) =>
+            typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(form, new object[] { Message.Create(form.Handle, 0x0112, new IntPtr(id), IntPtr.Zero) });
+
         public static T OpenForm<T>() where T : Form => Application.OpenForms.OfType<T>().LastOrDefault();
 
         /// <summary>Closes every message box the code shows while the action runs.</summary>
