@@ -29,13 +29,18 @@ int InsertMenu(intptr_t menu, int position, int flags, int id, const char *text)
 int InsertMenuA(intptr_t menu, int position, int flags, int id, const char *text) { return 1; }
 int InsertMenuW(intptr_t menu, int position, int flags, int id, const char *text) { return 1; }
 
-intptr_t SendMessage(intptr_t hwnd, unsigned int msg, intptr_t wparam, intptr_t lparam) { return 0; }
-intptr_t SendMessageA(intptr_t hwnd, unsigned int msg, intptr_t wparam, intptr_t lparam) { return 0; }
-intptr_t SendMessageW(intptr_t hwnd, unsigned int msg, intptr_t wparam, intptr_t lparam) { return 0; }
+/* The last message SendMessage or PostMessage was asked to deliver, for a test to read. */
+static intptr_t last_hwnd;
+static unsigned int last_msg;
+unsigned int StandInLastMessage(intptr_t *hwnd) { if (hwnd) *hwnd = last_hwnd; return last_msg; }
 
-int PostMessage(intptr_t hwnd, unsigned int msg, intptr_t wparam, intptr_t lparam) { return 1; }
-int PostMessageA(intptr_t hwnd, unsigned int msg, intptr_t wparam, intptr_t lparam) { return 1; }
-int PostMessageW(intptr_t hwnd, unsigned int msg, intptr_t wparam, intptr_t lparam) { return 1; }
+intptr_t SendMessage(intptr_t hwnd, unsigned int msg, intptr_t wparam, intptr_t lparam) { last_hwnd = hwnd; last_msg = msg; return 0; }
+intptr_t SendMessageA(intptr_t hwnd, unsigned int msg, intptr_t wparam, intptr_t lparam) { return SendMessage(hwnd, msg, wparam, lparam); }
+intptr_t SendMessageW(intptr_t hwnd, unsigned int msg, intptr_t wparam, intptr_t lparam) { return SendMessage(hwnd, msg, wparam, lparam); }
+
+int PostMessage(intptr_t hwnd, unsigned int msg, intptr_t wparam, intptr_t lparam) { last_hwnd = hwnd; last_msg = msg; return 1; }
+int PostMessageA(intptr_t hwnd, unsigned int msg, intptr_t wparam, intptr_t lparam) { return PostMessage(hwnd, msg, wparam, lparam); }
+int PostMessageW(intptr_t hwnd, unsigned int msg, intptr_t wparam, intptr_t lparam) { return PostMessage(hwnd, msg, wparam, lparam); }
 
 intptr_t SetParent(intptr_t child, intptr_t parent) { return parent; }
 int ShowWindow(intptr_t hwnd, int command) { return 1; }

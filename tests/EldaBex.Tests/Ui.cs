@@ -41,6 +41,16 @@ namespace EldaBex.Tests
             typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .Invoke(form, new object[] { Message.Create(form.Handle, 0x0112, new IntPtr(id), IntPtr.Zero) });
 
+        /// <summary>Ends a shown menu's modal loop, as Escape does (Mono's menu tracker).</summary>
+        public static void CloseMenu(Menu menu)
+        {
+            var tracker = typeof(Menu).GetField("tracker", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu);
+            tracker.GetType().GetMethod("Deactivate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance).Invoke(tracker, null);
+        }
+
+        public static System.Collections.Generic.IEnumerable<Control> All(Control parent) =>
+            parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
         public static T OpenForm<T>() where T : Form => Application.OpenForms.OfType<T>().LastOrDefault();
 
         /// <summary>Closes every message box the code shows while the action runs.</summary>

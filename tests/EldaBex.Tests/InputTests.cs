@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
+using CefSharp;
+using Xunit;
+
+namespace EldaBex.Tests
+{
+    public class InputTests
+    {
+        [DllImport("user32.dll")] static extern uint StandInLastMessage(out IntPtr hwnd);
+        [DllImport("user32.dll")] static extern uint RegisterWindowMessage(string name);
+
+        static string Page(string name) => $"<navigate><url>{Ui.Page(name, name)}</url></navigate>";
+
+        [Fact]
+        public void ContextMenu_HoldsTheItemsAndRunsTheChosenOne()
+        {
+            using (var b = new Browser(Page("menu1.html"), "", "menu1.html"))
+            {
+                b.Web.Navigate(Ui.Page("menu2.html", "menu2"));
+                b.Loaded("menu2.html");
+                Menu menu = null;
+                using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+                {
+                    timer.Tick += (s, e) => { if (b.Chromium.ContextMenu != null && menu == null) { menu = b.Chromium.ContextMenu; menu.MenuItems.Cast<MenuItem>().First(i => i.Text == BrowserResources.ButtonPrintCaption).PerformClick(); Ui.CloseMenu(menu); } };
+                    timer.Start();
+                    Ui.Call(b.Chromium, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, 10, 10, 0));
+                    Ui.WaitFor(() => menu != null);
+                }
+                var items = menu.MenuItems.Cast<MenuItem>().ToList();
+                Assert.Equal(new[] { "Back", "Forward", BrowserResources.ButtonRefreshCaption, "-", BrowserResources.ButtonPrintCaption, BrowserResources.MenuPageSizeCaption, "-", "Devtools" },
+                    items.Select(i => i.Text).ToArray());
+                Assert.True(items[0].Enabled);
+                Assert.False(items[1].Enabled);
+                Assert.Equal(10, items[5].MenuItems.Count);
+                Assert.Equal(1, b.Chromium.PrintCount);
+            }
+        }
+    
+        /// <summary>A key as Chromium reports it: from a thread of its own, pre-key first.</summary>
+        static bool Key(Browser b, Keys key, CefEventFlags flags = CefEventFlags.None)
+        {
+            bool handled = false, shortcut = false;
+            var thread = new Thread(() =>
+            {
+                var handler = b.Chromium.KeyboardHandler;
+                handled = handler.OnPreKeyEvent(b.Chromium, b.Chromium.GetBrowser(), KeyType.RawKeyDown, (int)key, 0, flags, false, ref shortcut);
+                if (!handled) handler.OnKeyEvent(b.Chromium, b.Chromium.GetBrowser(), KeyType.RawKeyDown, (int)key, 0, flags, false);
+            });
+            thread.Start();
+            Ui.WaitFor(() => !thread.IsAlive);
+            return shortcut;
+        }
+
+        [Fact]
+        public void Keys_PrintReloadAndEscape_TabStaysInThePage()
+        {
+            using (var b = new Browser(Page("keys.html"), "<closeOnEscape>1</closeOnEscape>", "keys.html"))
+            {
+                Assert.False(Key(b, Keys.Tab));
+                Key(b, Keys.P, CefEventFlags.ControlDown);
+                Assert.Equal(1, b.Chromium.PrintCount);
+                int loads = 0;
+                b.Chromium.FrameLoadEnd += (s, e) => Interlocked.Increment(ref loads);
+                Key(b, Keys.F5);
+                Ui.WaitFor(() => loads == 1);
+                Key(b, Keys.F5, CefEventFlags.ControlDown);
+                Ui.WaitFor(() => loads == 2);
+                Key(b, Keys.Escape);
+                Assert.Equal(0x10u, StandInLastMessage(out IntPtr hwnd));
+                Assert.Equal(b.Form.Handle, hwnd);
+            }
+        }
+
+        [Fact]
+        public void Focus_PostsTheRegisteredMessageToTheHostWindow()
+        {
+            using (var b = new Browser(Page("focus.html"), "", "focus.html"))
+            {
+                uint focusMessage = RegisterWindowMessage("{C95D5C9D-541D-4141-94E6-1D91F3784304}");
+                b.Chromium.FocusHandler.OnGotFocus(b.Chromium, b.Chromium.GetBrowser());
+                Assert.Equal(focusMessage, StandInLastMessage(out IntPtr hwnd));
+                Assert.Equal(b.Form.Handle, hwnd);
+            }
+        }
+
+        [Fact]
+        public void SaveAsPdf_AsksForAFileNamedAfterTheTitle_AndWritesThePdf()
+        {
+            string pdf = Path.Combine(Path.GetTempPath(), "eldabex-tests", Guid.NewGuid().ToString("N") + ".pdf");
+            using (var b = new Browser(Page("pdf.html"), "", "pdf.html"))
+            {
+                string offered = null;
+                using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+                {
+                    timer.Tick += (s, e) =>
+                    {
+                        var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == BrowserResources.SaveDialogCaptionForPdf);
+                        if (dialog == null || offered != null) return;
+                        var name = Ui.All(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && !c.Text.Contains("*"));
+                        offered = name.Text;
+                        name.Text = pdf;
+                        Ui.All(dialog).OfType<Button>().First(x => x.Text.Replace("&", "") == "Save").PerformClick();
+                    };
+                    timer.Start();
+                    Key(b, Keys.P, CefEventFlags.ControlDown | CefEventFlags.ShiftDown);
+                    Ui.WaitFor(() => File.Exists(pdf));
+                }
+                Assert.Equal("pdf.html", offered);
+                Assert.StartsWith("%PDF", File.ReadAllText(pdf));
+                Assert.Contains("(pdf.html)", File.ReadAllText(pdf));
+            }
+        }
+    }
+}
