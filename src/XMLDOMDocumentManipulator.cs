@@ -53,8 +53,8 @@ namespace EldaBex
             {
                 Guid guid = new Guid(IXMLDOMDocument_IID);
                 IntPtr ptrToSpecificInterface;
-                // QueryInterface adds a reference on success, so both pointers are released in the
-                // finally blocks whether or not the query worked.
+                // QueryInterface adds a reference only on success; the object's pointer is released
+                // in the outer finally, the interface's only when one was returned.
                 int hr = Marshal.QueryInterface(ptrToObject, ref guid, out ptrToSpecificInterface);
 
                 try
@@ -66,7 +66,8 @@ namespace EldaBex
                 finally
                 {
                     // release out ptrToSpecificInterface first
-                    Marshal.Release(ptrToSpecificInterface);
+                    if (ptrToSpecificInterface != IntPtr.Zero)
+                        Marshal.Release(ptrToSpecificInterface);
                 }
             }
             finally

@@ -137,23 +137,28 @@ namespace EldaBex.Tests
     /// <summary>A browser opened through ComStarter.ShowBrowserStrWithHandle, as a host opens it.</summary>
     sealed class Browser : IDisposable
     {
-        public readonly ComStarter Starter = new ComStarter();
+        public readonly ComStarter Starter;
         public readonly EldaBexForm Form;
         public ValvivexWebBrowserControl Web => Form.web;
         public CefSharp.WinForms.ChromiumWebBrowser Chromium => Form.web.Chromium;
 
         public Browser(string browserXml, string formXml = "", string waitFor = null)
         {
+            Starter = new ComStarter();
             Starter.ShowBrowserStrWithHandle(Ui.Param(browserXml, formXml), out _);
             Form = Ui.OpenForm<EldaBexForm>();
             if (waitFor != null) Loaded(waitFor);
         }
+
+        /// <summary>A form the starter has already opened.</summary>
+        public Browser(string unused, EldaBexForm form, ComStarter starter) { Form = form; Starter = starter; }
 
         /// <summary>Waits until the browser shows an address ending with the text and is done loading.</summary>
         public void Loaded(string end) => Ui.WaitFor(() => Chromium.Address.EndsWith(end) && !Chromium.IsLoading);
 
         public void Dispose()
         {
+            if (Form.IsDisposed) return;
             Ui.WaitFor(() => Form.web == null || !Chromium.IsLoading);
             Form.Close();
             Starter.Dispose();
