@@ -96,10 +96,12 @@ namespace EldaBex.Tests
         }
 
         [Fact]
-        public void NoToolBarPart_HidesTheToolBarPanel()
+        public void NoToolBarPart_HidesTheToolBarPanel_AndTheFirstAddressBecomesHome()
         {
-            using (var b = new Browser($"<navigate><url>{Ui.Page("plain.html", "Plain")}</url></navigate>", waitFor: "plain.html"))
+            string page = Ui.Page("plain.html", "Plain");
+            using (var b = new Browser($"<navigate><url>{page}</url></navigate>", waitFor: "plain.html"))
             {
+                Assert.Equal(new System.Uri(page).AbsoluteUri, b.Web.HomeAddress);
                 Assert.False(Browser.Part<Panel>(b.Web, "pnlToolButtons").Visible);
                 Assert.False(b.Web.NavigateBarVisible);
                 Assert.False(Browser.Part<Panel>(b.Web, "pnlBottom").Visible);
