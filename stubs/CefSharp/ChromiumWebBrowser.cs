@@ -231,7 +231,8 @@ namespace CefSharp.WinForms
             else if (!string.IsNullOrEmpty(args["proxy-server"]))
             {
                 var proxy = args["proxy-server"];
-                web.Proxy = new WebProxy(new Uri(proxy.Contains("://") ? proxy : "http://" + proxy));
+                // Like Chromium, loopback addresses bypass the proxy.
+                web.Proxy = new WebProxy(new Uri(proxy.Contains("://") ? proxy : "http://" + proxy), true);
             }
             foreach (string name in request.Headers)
             {

@@ -105,12 +105,19 @@ namespace EldaBex.Tests
             options = Proxy.SetProxy(xml);
             Assert.Equal(("http://proxy.local", "8081", "u", "p"), (options.IP, options.Port, options.User, options.Pswd));
 
+            string system = Environment.GetEnvironmentVariable("http_proxy");
+            Environment.SetEnvironmentVariable("http_proxy", "http://system.proxy:3128");
             var settings = new CefSettings();
+            Proxy.FromProxyInformation(settings, options);
+            Assert.Equal("http://system.proxy:3128", settings.CefCommandLineArgs["proxy-server"]);
+            Environment.SetEnvironmentVariable("http_proxy", null);
+            settings = new CefSettings();
             Proxy.FromProxyInformation(settings, options);
             Assert.Equal("http://proxy.local:8081", settings.CefCommandLineArgs["proxy-server"]);
             settings = new CefSettings();
             Proxy.FromProxyInformation(settings, null);
             Assert.True(settings.CefCommandLineArgs.ContainsKey("no-proxy-server"));
+            Environment.SetEnvironmentVariable("http_proxy", system);
         }
     }
 }
