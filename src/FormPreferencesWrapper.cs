@@ -46,10 +46,9 @@ namespace EldaBex
                 return;
             if (!Uri.TryCreate(url, UriKind.Absolute, out Uri uri))
                 uri = new Uri(Path.GetFullPath(url));
-            var persistor = UIHelper.GetUserPreferencesPersistor("BrowserPreferences");
-            if (persistor == null)
+            var wrapper = ManagePreferences.RestoreBrowserPreferences(uri.IsFile ? Path.GetFileName(uri.AbsolutePath) : uri.Authority);
+            if (wrapper == null)
                 return;
-            var wrapper = new FormPreferencesWrapper(uri.IsFile ? Path.GetFileName(uri.AbsolutePath) : uri.Authority, persistor);
             wrapper[name] = value;
             wrapper.Save();
         }
