@@ -13,8 +13,6 @@ namespace EldaBex.Tests
         const string InitializeDoc = "<initializeDoc><AisDbid>6F9619FF-8B86-D011-B42D-00C04FC964FF</AisDbid><NetType> 2 </NetType><ServerName> srv </ServerName>"
             + "<ServerPort>8080</ServerPort><aisDb><aisType>MEDICUS</aisType><aisUrl>http://srv:8080/ais</aisUrl></aisDb></initializeDoc>";
 
-        static string Page(string name) => $"<navigate><url>{Ui.Page(name, name)}</url></navigate>";
-
         /// <summary>Collects what the library traces while the action runs.</summary>
         static string Traced(Action action)
         {
@@ -80,7 +78,7 @@ namespace EldaBex.Tests
         {
             var output = new HostStream();
             var starter = new ComStarter();
-            Assert.Equal(1, starter.ShowBrowserXml(new HostStream(Ui.Param(Page("xml.html"), "<caption>From stream</caption>")), output));
+            Assert.Equal(1, starter.ShowBrowserXml(new HostStream(Ui.Param(Ui.Navigate("xml.html"), "<caption>From stream</caption>")), output));
             var form = Ui.OpenForm<EldaBexForm>();
             using (var b = new Browser(null, form, starter))
             {
@@ -100,13 +98,13 @@ namespace EldaBex.Tests
                 host.Show();
                 int before = Application.OpenForms.OfType<EldaBexForm>().Count();
                 var starter = new ComStarter();
-                int handle = starter.ShowBrowserStrWithHandle(Ui.Param(Page("embedded.html"), $"<MdiFormParent>{panel.Handle.ToInt32()}</MdiFormParent>"), out _);
+                int handle = starter.ShowBrowserStrWithHandle(Ui.Param(Ui.Navigate("embedded.html"), $"<MdiFormParent>{panel.Handle.ToInt32()}</MdiFormParent>"), out _);
                 var web = panel.Controls.OfType<ValvivexWebBrowserControl>().Single();
                 Assert.Equal(web.Handle.ToInt32(), handle);
                 Assert.Equal(before, Application.OpenForms.OfType<EldaBexForm>().Count());
                 Ui.WaitFor(() => web.Chromium.Address.EndsWith("embedded.html") && !web.Chromium.IsLoading);
                 Assert.True(web.Visible);
-                Assert.Equal(1, starter.ShowBrowserStr(Ui.Param(Page("second-form.html")), out _));
+                Assert.Equal(1, starter.ShowBrowserStr(Ui.Param(Ui.Navigate("second-form.html")), out _));
                 var form = Ui.OpenForm<EldaBexForm>();
                 new Browser(null, form, starter).Dispose();
             }
@@ -118,7 +116,7 @@ namespace EldaBex.Tests
             using (var owner = new Form())
             {
                 owner.Show();
-                using (var b = new Browser(Page("owned.html"), $"<parent>{owner.Handle.ToInt32()}</parent><topMost>1</topMost>", "owned.html"))
+                using (var b = new Browser(Ui.Navigate("owned.html"), $"<parent>{owner.Handle.ToInt32()}</parent><topMost>1</topMost>", "owned.html"))
                     Assert.Same(owner, b.Form.Owner);
             }
         }
@@ -141,7 +139,7 @@ namespace EldaBex.Tests
             starter.MedicusInit();
             Assert.Equal(forms, Application.OpenForms.Count);
 
-            using (var b = new Browser(Page("dispose.html"), "", "dispose.html"))
+            using (var b = new Browser(Ui.Navigate("dispose.html"), "", "dispose.html"))
             {
                 b.Starter.Dispose();
                 Assert.True(b.Form.IsDisposed);

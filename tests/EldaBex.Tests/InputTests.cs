@@ -14,12 +14,10 @@ namespace EldaBex.Tests
         [DllImport("user32.dll")] static extern uint StandInLastMessage(out IntPtr hwnd);
         [DllImport("user32.dll")] static extern uint RegisterWindowMessage(string name);
 
-        static string Page(string name) => $"<navigate><url>{Ui.Page(name, name)}</url></navigate>";
-
         [Fact]
         public void ContextMenu_HoldsTheItemsAndRunsTheChosenOne()
         {
-            using (var b = new Browser(Page("menu1.html"), "", "menu1.html"))
+            using (var b = new Browser(Ui.Navigate("menu1.html"), "", "menu1.html"))
             {
                 b.Web.Navigate(Ui.Page("menu2.html", "menu2"));
                 b.Loaded("menu2.html");
@@ -59,7 +57,7 @@ namespace EldaBex.Tests
         [Fact]
         public void Keys_PrintReloadAndEscape_TabStaysInThePage()
         {
-            using (var b = new Browser(Page("keys.html"), "<closeOnEscape>1</closeOnEscape>", "keys.html"))
+            using (var b = new Browser(Ui.Navigate("keys.html"), "<closeOnEscape>1</closeOnEscape>", "keys.html"))
             {
                 Assert.False(Key(b, Keys.Tab));
                 Key(b, Keys.P, CefEventFlags.ControlDown);
@@ -79,7 +77,7 @@ namespace EldaBex.Tests
         [Fact]
         public void Focus_PostsTheRegisteredMessageToTheHostWindow()
         {
-            using (var b = new Browser(Page("focus.html"), "", "focus.html"))
+            using (var b = new Browser(Ui.Navigate("focus.html"), "", "focus.html"))
             {
                 uint focusMessage = RegisterWindowMessage("{C95D5C9D-541D-4141-94E6-1D91F3784304}");
                 b.Chromium.FocusHandler.OnGotFocus(b.Chromium, b.Chromium.GetBrowser());
@@ -92,7 +90,7 @@ namespace EldaBex.Tests
         public void SaveAsPdf_AsksForAFileNamedAfterTheTitle_AndWritesThePdf()
         {
             string pdf = Path.Combine(Path.GetTempPath(), "eldabex-tests", Guid.NewGuid().ToString("N") + ".pdf");
-            using (var b = new Browser(Page("pdf.html"), "", "pdf.html"))
+            using (var b = new Browser(Ui.Navigate("pdf.html"), "", "pdf.html"))
             {
                 string offered = null;
                 using (var timer = new System.Windows.Forms.Timer { Interval = 200 })

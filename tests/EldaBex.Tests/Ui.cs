@@ -80,6 +80,9 @@ namespace EldaBex.Tests
         public static string Page(string name, string title, string body = "") =>
             TempFile(name, $"<html><head><title>{title}</title></head><body><p>{title}</p>{body}</body></html>");
 
+        /// <summary>The browser_param part that opens a page of that name.</summary>
+        public static string Navigate(string name) => $"<navigate><url>{Page(name, name)}</url></navigate>";
+
         /// <summary>A non-modal browser_param; form and browser hold extra elements.</summary>
         public static string Param(string browser, string form = "") =>
             $"<browser_param><form><modal>0</modal>{form}</form><browser>{browser}</browser></browser_param>";

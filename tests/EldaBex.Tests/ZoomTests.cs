@@ -105,31 +105,30 @@ namespace EldaBex.Tests
 
     public class FormTests
     {
-        static string Page(string name) => $"<navigate><url>{Ui.Page(name, name)}</url></navigate>";
 
         [Fact]
         public void WindowPlacement_IsSavedOnCloseAndRestored_NotMinimized_AndDeletedAfterTheSystemMenuCommand()
         {
             string form = $"<moduleName>place{Guid.NewGuid():N}</moduleName><startPosition>1</startPosition>";
             var bounds = new Rectangle(40, 50, 500, 400);
-            using (var b = new Browser(Page("place.html"), form, "place.html"))
+            using (var b = new Browser(Ui.Navigate("place.html"), form, "place.html"))
             {
                 Assert.NotEqual(bounds, b.Form.Bounds);
                 b.Form.Bounds = bounds;
             }
-            using (var b = new Browser(Page("place.html"), form, "place.html"))
+            using (var b = new Browser(Ui.Navigate("place.html"), form, "place.html"))
             {
                 Assert.Equal(bounds, b.Form.Bounds);
                 Assert.Equal(FormStartPosition.Manual, b.Form.StartPosition);
                 b.Form.WindowState = FormWindowState.Minimized;
                 Ui.Pump(200);
             }
-            using (var b = new Browser(Page("place.html"), form, "place.html"))
+            using (var b = new Browser(Ui.Navigate("place.html"), form, "place.html"))
             {
                 Assert.NotEqual(FormWindowState.Minimized, b.Form.WindowState);
                 Ui.SysCommand(b.Form, EldaBexForm._DeleteSettingsSysMenuID);
             }
-            using (var b = new Browser(Page("place.html"), form, "place.html"))
+            using (var b = new Browser(Ui.Navigate("place.html"), form, "place.html"))
                 Assert.Equal(FormStartPosition.CenterScreen, b.Form.StartPosition);
         }
 
@@ -139,7 +138,7 @@ namespace EldaBex.Tests
             string form = "<caption>Settings</caption><moduleName>settings</moduleName><windowsState>0</windowsState><startPosition>0</startPosition>"
                 + "<formSize top=\"20\" left=\"30\" width=\"600\" height=\"420\" minWidht=\"300\" minHeight=\"200\"/><minimizeButton>0</minimizeButton>"
                 + "<maximizeButton>false</maximizeButton><closeOnEscape>1</closeOnEscape><enableHighDPISupport>0</enableHighDPISupport>";
-            using (var b = new Browser(Page("settings.html"), form, "settings.html"))
+            using (var b = new Browser(Ui.Navigate("settings.html"), form, "settings.html"))
             {
                 Assert.Equal(("Settings", "formsettings"), (b.Form.Text, b.Form.Name));
                 Assert.Equal(new Size(300, 200), b.Form.MinimumSize);
@@ -172,7 +171,7 @@ namespace EldaBex.Tests
         [Fact]
         public void SystemMenu_AboutAndDevTools()
         {
-            using (var b = new Browser(Page("sysmenu.html"), "", "sysmenu.html"))
+            using (var b = new Browser(Ui.Navigate("sysmenu.html"), "", "sysmenu.html"))
             {
                 Ui.SysCommand(b.Form, EldaBexForm._ShowAboutSysMenuID);
                 var about = Ui.OpenForm<AboutWindow>();
@@ -192,7 +191,7 @@ namespace EldaBex.Tests
         {
             var release = new ManualResetEventSlim();
             using (var server = new Server(c => { release.Wait(10000); Server.Send(c, "<title>Late</title>late"); }))
-            using (var b = new Browser(Page("closing.html"), "", "closing.html"))
+            using (var b = new Browser(Ui.Navigate("closing.html"), "", "closing.html"))
             {
                 b.Web.Navigate(server.Url + "late");
                 Ui.WaitFor(() => b.Chromium.IsLoading);
