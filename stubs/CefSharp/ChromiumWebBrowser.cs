@@ -477,12 +477,15 @@ namespace CefSharp.WinForms
                 this.owner = owner; this.handler = handler; this.frame = frame; this.parameters = parameters;
             }
             public bool IsDisposed { get; private set; }
+            /// <summary>Once continued or cancelled, the menu is over and the handler hears it is dismissed.</summary>
             public void Continue(CefMenuCommand commandId, CefEventFlags eventFlags)
             {
                 IsDisposed = true;
                 owner.Post(() => handler.OnContextMenuCommand(owner, owner.browser, frame, parameters, commandId, eventFlags));
+                Dismiss();
             }
-            public void Cancel() => IsDisposed = true;
+            public void Cancel() { IsDisposed = true; Dismiss(); }
+            private void Dismiss() => owner.Post(() => handler.OnContextMenuDismissed(owner, owner.browser, frame));
         }
 
         private class BeforeDownloadCallback : IBeforeDownloadCallback

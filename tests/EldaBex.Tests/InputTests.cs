@@ -21,14 +21,24 @@ namespace EldaBex.Tests
             {
                 b.Web.Navigate(Ui.Page("menu2.html", "menu2"));
                 b.Loaded("menu2.html");
-                Menu menu = null;
-                using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+                // The menu is set on the control and then runs modally: a timer lets the test choose and closes it.
+                Menu RightClick(Action<Menu> choose)
                 {
-                    timer.Tick += (s, e) => { if (b.Chromium.ContextMenu != null && menu == null) { menu = b.Chromium.ContextMenu; menu.MenuItems.Cast<MenuItem>().First(i => i.Text == BrowserResources.ButtonPrintCaption).PerformClick(); Ui.CloseMenu(menu); } };
-                    timer.Start();
-                    Ui.Call(b.Chromium, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, 10, 10, 0));
-                    Ui.WaitFor(() => menu != null);
+                    Menu shown = null;
+                    bool closed = false;
+                    EventHandler changed = (s, e) => shown = shown ?? b.Chromium.ContextMenu;
+                    b.Chromium.ContextMenuChanged += changed;
+                    using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+                    {
+                        timer.Tick += (s, e) => { if (shown != null && !closed) { closed = true; choose(shown); Ui.CloseMenu(shown); } };
+                        timer.Start();
+                        Ui.Call(b.Chromium, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, 10, 10, 0));
+                        Ui.WaitFor(() => closed);
+                    }
+                    b.Chromium.ContextMenuChanged -= changed;
+                    return shown;
                 }
+                var menu = RightClick(m => m.MenuItems.Cast<MenuItem>().First(i => i.Text == BrowserResources.ButtonPrintCaption).PerformClick());
                 var items = menu.MenuItems.Cast<MenuItem>().ToList();
                 Assert.Equal(new[] { "Back", "Forward", BrowserResources.ButtonRefreshCaption, "-", BrowserResources.ButtonPrintCaption, BrowserResources.MenuPageSizeCaption, "-", "Devtools" },
                     items.Select(i => i.Text).ToArray());
@@ -36,6 +46,14 @@ namespace EldaBex.Tests
                 Assert.False(items[1].Enabled);
                 Assert.Equal(10, items[5].MenuItems.Count);
                 Assert.Equal(1, b.Chromium.PrintCount);
+
+                // The menu ends once shown, so the next right click after going back gets a fresh one.
+                Ui.WaitFor(() => b.Chromium.ContextMenu == null);
+                b.Chromium.Back();
+                b.Loaded("menu1.html");
+                var second = RightClick(m => { });
+                Assert.False(second.MenuItems[0].Enabled);
+                Assert.True(second.MenuItems[1].Enabled);
             }
         }
     
