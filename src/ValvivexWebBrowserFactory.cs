@@ -46,7 +46,7 @@ namespace EldaBex
 
             // An MDI parent handle takes precedence over form/parent and forces non-modal,
             // non-topmost display.
-            if (XmlTool.SelectValue(xmlConfig, "browser_param/form/MdiFormParent", out int? fhwnd))
+            if (XmlTool.SelectValue(xmlConfig, "browser_param/form/MdiFormParent", out int? fhwnd) && fhwnd != 0)
             {
                 IsMdiChild = true;
                 IsShowModal = false;

@@ -104,9 +104,13 @@ namespace EldaBex.Tests
                 Assert.Equal(before, Application.OpenForms.OfType<EldaBexForm>().Count());
                 Ui.WaitFor(() => web.Chromium.Address.EndsWith("embedded.html") && !web.Chromium.IsLoading);
                 Assert.True(web.Visible);
-                Assert.Equal(1, starter.ShowBrowserStr(Ui.Param(Ui.Navigate("second-form.html")), out _));
+                Assert.Equal(1, starter.ShowBrowserStr(Ui.Param(Ui.Navigate("second-form.html"), "<MdiFormParent>0</MdiFormParent>"), out _));
                 var form = Ui.OpenForm<EldaBexForm>();
-                new Browser(null, form, starter).Dispose();
+                using (var b = new Browser(null, form, starter))
+                {
+                    Assert.True(form.Visible);
+                    b.Loaded("second-form.html");
+                }
             }
         }
 
