@@ -706,7 +706,7 @@ namespace EldaBex
 
                     string sz = browser_param["browser_zoom"];
                     // A missing browser_zoom entry resets the zoom to 0, which SetZoom then stores
-                    // back for PageUrl.
+                    // back for the page shown.
                     double dblZoom = sz != null ? ConversionHelper.ToSingle(sz) : 0;
 
                     SetZoom(dblZoom);
