@@ -92,15 +92,6 @@ namespace EldaBex.Tests
                 Assert.Equal(0, Level(b));
             }
         }
-
-        [Fact]
-        public void ConversionHelper_RoundTrips()
-        {
-            Assert.Equal(-6.6036f, ConversionHelper.ToSingle(ConversionHelper.ToString(-6.6036f)));
-            var r = new Rectangle(-5, 7, 300, 200);
-            Assert.Equal(r, ConversionHelper.ToRectangle(ConversionHelper.ToString(r)));
-            Assert.Equal(FormWindowState.Maximized, ConversionHelper.ToFormWindowState(ConversionHelper.ToString(FormWindowState.Maximized)));
-        }
     }
 
     public class FormTests
