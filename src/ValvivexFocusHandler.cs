@@ -25,11 +25,11 @@ namespace EldaBex
         }
 
         /// <summary>
-        /// Returning true cancels Chromium's focus change.
+        /// Returning false lets Chromium take the focus; true would cancel it.
         /// </summary>
         public bool OnSetFocus(IWebBrowser chromiumWebBrowser, IBrowser browser, CefFocusSource source)
         {
-            return true;
+            return false;
         }
 
         public void OnTakeFocus(IWebBrowser chromiumWebBrowser, IBrowser browser, bool next)

@@ -385,9 +385,10 @@ namespace CefSharp.WinForms
             return true;
         }
 
+        /// <summary>A click asks the FocusHandler first, as Chromium does; true cancels the focus.</summary>
         protected override void OnMouseDown(MouseEventArgs e)
         {
-            Focus();
+            if (FocusHandler?.OnSetFocus(this, browser, CefFocusSource.FocusSourceSystem) != true) Focus();
             base.OnMouseDown(e);
         }
 

@@ -13,6 +13,7 @@ namespace EldaBex.Tests
     {
         [DllImport("user32.dll")] static extern uint StandInLastMessage(out IntPtr hwnd);
         [DllImport("user32.dll")] static extern uint RegisterWindowMessage(string name);
+        [DllImport("user32.dll")] static extern bool PostMessage(IntPtr hwnd, uint msg, IntPtr wParam, IntPtr lParam);
 
         [Fact]
         public void ContextMenu_HoldsTheItemsAndRunsTheChosenOne()
@@ -93,13 +94,18 @@ namespace EldaBex.Tests
         }
 
         [Fact]
-        public void Focus_PostsTheRegisteredMessageToTheHostWindow()
+        public void Focus_AClickFocusesThePage_AndPostsTheRegisteredMessageToTheHostWindow()
         {
-            using (var b = new Browser(Ui.Navigate("focus.html"), "", "focus.html"))
+            using (var b = new Browser(Ui.Navigate("focus.html") + "<addressBar address=\"1\"/>", "", "focus.html"))
             {
                 uint focusMessage = RegisterWindowMessage("{C95D5C9D-541D-4141-94E6-1D91F3784304}");
-                b.Chromium.FocusHandler.OnGotFocus(b.Chromium, b.Chromium.GetBrowser());
-                Assert.Equal(focusMessage, StandInLastMessage(out IntPtr hwnd));
+                Browser.Part<TextBox>(b.ToolBar, "teAddress").Focus();
+                Ui.WaitFor(() => !b.Chromium.Focused);
+                PostMessage(IntPtr.Zero, 0, IntPtr.Zero, IntPtr.Zero);
+                Ui.Call(b.Chromium, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
+                Ui.WaitFor(() => StandInLastMessage(out _) == focusMessage);
+                Assert.True(b.Chromium.Focused);
+                StandInLastMessage(out IntPtr hwnd);
                 Assert.Equal(b.Form.Handle, hwnd);
             }
         }
