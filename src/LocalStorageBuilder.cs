@@ -129,7 +129,8 @@ namespace EldaBex
         /// <param name="xml">XML.</param>
         public void LoadFromXmlDoc(XmlDocument xml)
         {
-            Logger.Method(new LoggerParams("xml", xml.OuterXml));
+            // The values are secrets (a sign-on token, a password), so the XML is not logged.
+            Logger.Method();
 
             // The list is cleared before parsing, so a failure later in this method leaves it
             // partly filled.

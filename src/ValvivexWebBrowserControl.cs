@@ -605,7 +605,8 @@ namespace EldaBex
             if (this.DesignMode)
                 return;
 
-            Logger.BrowserMethod(new LoggerParams("script", script));
+            // The script carries the storage values, so it is not logged.
+            Logger.BrowserMethod();
 
             IFrame frame = Chromium.GetMainFrame();
             Logger.Info("IFrame ok.");

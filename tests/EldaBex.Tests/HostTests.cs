@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
-using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
@@ -13,16 +11,6 @@ namespace EldaBex.Tests
         const string InitializeDoc = "<initializeDoc><AisDbid>6F9619FF-8B86-D011-B42D-00C04FC964FF</AisDbid><NetType> 2 </NetType><ServerName> srv </ServerName>"
             + "<ServerPort>8080</ServerPort><aisDb><aisType>MEDICUS</aisType><aisUrl>http://srv:8080/ais</aisUrl></aisDb></initializeDoc>";
 
-        /// <summary>Collects what the library traces while the action runs.</summary>
-        static string Traced(Action action)
-        {
-            var log = new StringBuilder();
-            var listener = new TextWriterTraceListener(new System.IO.StringWriter(log));
-            Trace.Listeners.Add(listener);
-            try { action(); } finally { listener.Flush(); Trace.Listeners.Remove(listener); }
-            return log.ToString();
-        }
-
         [Fact]
         public void Init_PassesTheDocumentToTheCoreAndTheHostProduct_MalformedIsLogged()
         {
@@ -32,7 +20,7 @@ namespace EldaBex.Tests
             Assert.Equal(new Guid("6F9619FF-8B86-D011-B42D-00C04FC964FF"), starter.core.AisDbId);
             Assert.Equal("http://srv:8080/", starter.core.ServerUrl);
             Assert.Equal("MEDICUS", Globals.HostProduct);
-            Assert.Contains("XmlException", Traced(() => starter.Init("<initializeDoc>")));
+            Assert.Contains("XmlException", Ui.Traced(() => starter.Init("<initializeDoc>")));
             Assert.Equal("MEDICUS", starter.core.AisType);
             Globals.HostProduct = "";
         }
@@ -64,7 +52,7 @@ namespace EldaBex.Tests
             Assert.Equal((4015, "4015"), (starter.core.AisUserId, starter.core.AisAuthUserId));
             starter.Login("4015|key|45");
             Assert.Equal((4015, "key|45"), (starter.core.AisUserId, starter.core.AisAuthUserId));
-            Assert.Contains("ArgumentException", Traced(() => starter.Login("abc|x")));
+            Assert.Contains("ArgumentException", Ui.Traced(() => starter.Login("abc|x")));
             Assert.Equal((4015, "key|45"), (starter.core.AisUserId, starter.core.AisAuthUserId));
             starter.Login(" ");
             Assert.Equal(-1, starter.core.AisUserId);
@@ -130,7 +118,7 @@ namespace EldaBex.Tests
         {
             var starter = new ComStarter();
             int answer = 0;
-            string log = Traced(() =>
+            string log = Ui.Traced(() =>
             {
                 answer = starter.ShowBrowserModal(0, "http://localhost/");
                 starter.ShowBrowser(0, "http://localhost/");

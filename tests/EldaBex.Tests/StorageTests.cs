@@ -28,9 +28,16 @@ namespace EldaBex.Tests
         public void LocalStorage_IsClearedAndSetOnEachPageLoad_FromEverySource()
         {
             string page = Ui.Page("storage.html", "Storage");
-            using (var b = new Browser($"<localStorage>{Base64(Storage(null, "token", "a'b"))}</localStorage><navigate><url>{page}</url></navigate>", waitFor: "storage.html"))
+            Browser b = null;
+            string log = Ui.Traced(() =>
             {
+                b = new Browser($"<localStorage>{Base64(Storage(null, "token", "a'b"))}</localStorage><navigate><url>{page}</url></navigate>", waitFor: "storage.html");
                 Ui.WaitFor(() => Scripts(b, "storage.html").Count == 2);
+            });
+            using (b)
+            {
+                Assert.DoesNotContain("a'b", log);
+                Assert.DoesNotContain("a\\'b", log);
                 var scripts = Scripts(b, "storage.html").Select(s => s.Value).ToList();
                 Assert.Equal(new[] { "window.localStorage.clear();", "window.localStorage['token'] = 'a\\'b';" }, scripts);
 

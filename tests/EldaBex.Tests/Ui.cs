@@ -48,6 +48,16 @@ namespace EldaBex.Tests
             tracker.GetType().GetMethod("Deactivate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance).Invoke(tracker, null);
         }
 
+        /// <summary>Collects what the library traces while the action runs.</summary>
+        public static string Traced(Action action)
+        {
+            var log = new System.Text.StringBuilder();
+            var listener = new TextWriterTraceListener(new StringWriter(log));
+            Trace.Listeners.Add(listener);
+            try { action(); } finally { listener.Flush(); Trace.Listeners.Remove(listener); }
+            return log.ToString();
+        }
+
         public static System.Collections.Generic.IEnumerable<Control> All(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
