@@ -287,6 +287,7 @@ namespace EldaBex
         /// </summary>
         public void Dispose()
         {
+            Interlocked.Exchange(ref disposeSignaled, 1);
             ToolBarSettings?.Dispose();
             ToolBarSettings = null;
             Xslt?.Clear();
@@ -311,5 +312,17 @@ namespace EldaBex
 
             Logger.ResultAndTrace();
 		}
+
+        /// <summary>
+        /// A host form disposes its child controls through Control.Dispose(), which reaches only
+        /// this; the fields are then released by Dispose() above, which comes back here once.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && !IsDisposed)
+                Dispose();
+            else
+                base.Dispose(disposing);
+        }
 	}
 }

@@ -99,6 +99,8 @@ namespace EldaBex.Tests
                     Assert.True(form.Visible);
                     b.Loaded("second-form.html");
                 }
+                host.Dispose();
+                Assert.Null(web.Chromium);
             }
         }
 
