@@ -932,6 +932,10 @@ namespace EldaBex
             // blank load.
             if (e.FailedUrl == "about:blank")
                 return;
+            // An aborted load (a download, or a load replaced by another) and an inner frame's
+            // error leave the page shown.
+            if (e.ErrorCode == CefErrorCode.Aborted || !e.Frame.IsMain)
+                return;
 
             Logger.Warning("OnLoadError_Chromium",
                 new LoggerParams("FailedUrl", e.FailedUrl), new LoggerParams("ErrorCode", e.ErrorCode),

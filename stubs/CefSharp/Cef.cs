@@ -13,7 +13,7 @@ namespace CefSharp
     public enum CefFocusSource { FocusSourceNavigation, FocusSourceSystem }
     public enum KeyType { RawKeyDown, KeyDown, KeyUp, Char }
     public enum MenuItemType { None, Command, Check, Radio, Separator, SubMenu }
-    public enum CefErrorCode { None = 0, Failed = -2, FileNotFound = -6, ConnectionRefused = -102, ConnectionFailed = -104, HttpError = -400 }
+    public enum CefErrorCode { None = 0, Failed = -2, Aborted = -3, FileNotFound = -6, ConnectionRefused = -102, ConnectionFailed = -104, HttpError = -400 }
 
     [Flags]
     public enum CefEventFlags { None = 0, ShiftDown = 2, ControlDown = 4, AltDown = 8, AltGrDown = 4096 }

@@ -177,7 +177,9 @@ namespace CefSharp.WinForms
                         status = (int)response.StatusCode;
                         if (IsDownload(response))
                         {
+                            // The navigation becomes a download and is aborted, as in Chromium.
                             Download(address, response);
+                            LoadError?.Invoke(this, new LoadErrorEventArgs(frame, CefErrorCode.Aborted, "ERR_ABORTED", address));
                             SetLoading(false);
                             return;
                         }
@@ -442,6 +444,7 @@ namespace CefSharp.WinForms
             private readonly ChromiumWebBrowser owner;
             public CefFrame(ChromiumWebBrowser owner) { this.owner = owner; }
             public string Url => owner.Address;
+            public bool IsMain => true;
             public IBrowser Browser => owner.browser;
 
             /// <summary>No JavaScript engine here: the script is kept with the frame's address.</summary>

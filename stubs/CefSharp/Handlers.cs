@@ -26,6 +26,7 @@ namespace CefSharp
     public interface IFrame
     {
         string Url { get; }
+        bool IsMain { get; }
         IBrowser Browser { get; }
         Task<JavascriptResponse> EvaluateScriptAsync(string script, string scriptUrl = "about:blank", int startLine = 1);
     }

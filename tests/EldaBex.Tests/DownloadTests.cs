@@ -52,6 +52,7 @@ namespace EldaBex.Tests
                 last.Set();
                 Ui.WaitFor(() => window.IsDisposed || !window.Visible);
                 Assert.Equal(Size, new FileInfo(Target(name)).Length);
+                Assert.EndsWith("dl.html", b.Chromium.Address);
                 File.Delete(Target(name));
             }
         }
