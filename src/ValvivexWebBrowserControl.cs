@@ -620,13 +620,19 @@ namespace EldaBex
                 && basicUrl == actualUrl.Substring(0, basicUrl.Length))))
             {
                 Logger.Info("Apply local storage.");
-                // ApplyOnUrl is passed as the script URL; when evaluation fails its message is
-                // rethrown, and because the method is async void the exception is not seen by the
-                // caller.
-                JavascriptResponse response = await frame.EvaluateScriptAsync(script, LocalStorage.ApplyOnUrl, 0);
-                if (response.Success == false)
+                // ApplyOnUrl is passed as the script URL. The method is async void, so a failed
+                // evaluation is logged here instead of reaching the UI thread unhandled.
+                try
                 {
-                    throw new Exception(response.Message);
+                    JavascriptResponse response = await frame.EvaluateScriptAsync(script, LocalStorage.ApplyOnUrl, 0);
+                    if (response.Success == false)
+                    {
+                        throw new Exception(response.Message);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Exception(ex);
                 }
             }
             else

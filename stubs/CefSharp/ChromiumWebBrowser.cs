@@ -447,11 +447,15 @@ namespace CefSharp.WinForms
             public bool IsMain => true;
             public IBrowser Browser => owner.browser;
 
-            /// <summary>No JavaScript engine here: the script is kept with the frame's address.</summary>
+            /// <summary>No JavaScript engine here: the script is kept with the frame's address. As in
+            /// Chromium, a document of an opaque origin (about:blank, data:) has no localStorage.</summary>
             public Task<JavascriptResponse> EvaluateScriptAsync(string script, string scriptUrl = "about:blank", int startLine = 1)
             {
                 lock (owner.EvaluatedScripts)
                     owner.EvaluatedScripts.Add(new KeyValuePair<string, string>(Url, script));
+                if ((Url == "about:blank" || Url.StartsWith("data:")) && script.Contains("localStorage"))
+                    return Task.FromResult(new JavascriptResponse { Success = false,
+                        Message = "Uncaught SecurityError: Failed to read the 'localStorage' property from 'Window': Access is denied for this document." });
                 return Task.FromResult(new JavascriptResponse { Success = true });
             }
         }

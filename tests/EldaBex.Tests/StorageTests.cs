@@ -54,6 +54,13 @@ namespace EldaBex.Tests
                 b.Web.Navigate(Ui.Page("storage2.html", "Storage 2"));
                 Ui.WaitFor(() => Scripts(b, "storage2.html").Count == 2);
                 Assert.Equal("window.localStorage['fromDoc'] = '3';window.localStorage['added'] = '2';", Scripts(b, "storage2.html")[1].Value);
+                log = Ui.Traced(() =>
+                {
+                    b.Web.Navigate("about:blank");
+                    Ui.WaitFor(() => Scripts(b, "about:blank").Count == 2);
+                    b.Loaded("about:blank");
+                });
+                Assert.Equal(2, log.Split('\n').Count(l => l.Contains("SecurityError")));
             }
         }
 
