@@ -70,11 +70,10 @@ namespace EldaBex
 
             if (value.IsNotNullOrEmpty())
             {
-                // Invalid Base64 here throws out of the constructor before the try block starts.
-                value = Base64Helper.FromBase64(value);
-                Tools.Xml xml = new Tools.Xml(value);
                 try
                 {
+                    value = Base64Helper.FromBase64(value);
+                    Tools.Xml xml = new Tools.Xml(value);
                     foreach (XmlElement xn in xml.SelectNodes("*/localStorage/add"))
                     {
                         // Keys match case-insensitively; "user" and "username" both set the user
@@ -97,6 +96,12 @@ namespace EldaBex
                         this._headers.Add("Authorization", credentional.Credentionals);
                     }
                 }
+                catch (Exception ex)
+                {
+                    // Storage that is not Base64 or not XML gives no Authorization header, and the
+                    // handler is still built.
+                    Logger.Exception(ex);
+                }
                 finally
                 {
                     // The configured headers are read in finally, so they are still added when the
@@ -107,8 +112,9 @@ namespace EldaBex
                         {
                             string k = xn.SelectSingleNode("key")?.InnerText;
                             // Authorization from storage wins over a configured header of the same
-                            // key; a duplicate configured key keeps its first value.
-                            if (!this._headers.ContainsKey(k))
+                            // key; a duplicate configured key keeps its first value, and an entry
+                            // without a key is skipped.
+                            if (k != null && !this._headers.ContainsKey(k))
                             {
                                 this._headers.Add(k, xn.SelectSingleNode("value")?.InnerText);
                             }
