@@ -71,9 +71,10 @@ namespace EldaBex
             set
             {
                 Nav(value);
-                // Go is shown only alongside the address box.
-                btnGo.Visible = value && teAddress.Visible;
-                ShowHideNavigatePanel(value && teAddress.Visible);
+                // Go is shown only alongside the address box. The box's Visible reads false while
+                // the bar or the control is hidden, so the value last set is used.
+                btnGo.Visible = value && addressBoxVisible;
+                ShowHideNavigatePanel(value && addressBoxVisible);
             }
         }
 
@@ -83,7 +84,7 @@ namespace EldaBex
             set
             {
                 Nav(value);
-                teAddress.Visible = value;
+                teAddress.Visible = addressBoxVisible = value;
                 // Hiding the address box also hides Go, but showing it again does not bring Go
                 // back.
                 if (!value)
@@ -124,6 +125,8 @@ namespace EldaBex
                 ShowHideNavigatePanel(value);
             }
         }
+
+        private bool addressBoxVisible = true;
 
         public bool AddressBoxEnabled
         {
@@ -187,6 +190,12 @@ namespace EldaBex
                 }
                 if (value == buttonStyle.bsIcon)
                 {
+                    // The images come back, as bsText took them away.
+                    btnBack.ImageList = imgButtons;
+                    btnPrev.ImageList = imgButtons;
+                    btnRefresh.ImageList = imgButtons;
+                    btnHome.ImageList = imgButtons;
+                    btnGo.ImageList = imgButtons;
                     btnBack.Text = "";
                     btnPrev.Text = "";
                     btnRefresh.Text = "";
@@ -225,7 +234,7 @@ namespace EldaBex
         {
             InitializeComponent();
             // Delays are in milliseconds.
-            var toolTip = new ToolTip {AutoPopDelay = 1000, InitialDelay = 500, ReshowDelay = 500, ShowAlways = true};
+            var toolTip = new ToolTip(components) {AutoPopDelay = 1000, InitialDelay = 500, ReshowDelay = 500, ShowAlways = true};
             toolTip.SetToolTip(btnBack, BrowserResources.ButtonBackShortHint);
             toolTip.SetToolTip(btnPrev, BrowserResources.ButtonForewardShortHint);
             toolTip.SetToolTip(btnRefresh, BrowserResources.ButtonRefreshShortHint);
@@ -261,8 +270,7 @@ namespace EldaBex
             ButtonRefreshVisible = refresh;
             ButtonHomeVisible = home;
             AddressBoxVisible = address;
-            // Not through ButtonGoVisible: the address box's Visible reads false until shown.
-            btnGo.Visible = address && XmlTool.SelectAttribute(xmlParam, path, "go").GetValueOrDefault();
+            ButtonGoVisible = XmlTool.SelectAttribute(xmlParam, path, "go").GetValueOrDefault();
             showingNavigatePanel = back || forward || refresh || home || address;
         }
 

@@ -76,6 +76,17 @@ namespace EldaBex.Tests
                 Browser.Part<Button>(bar, "btnHome").PerformClick();
                 b.Loaded("home.html");
                 Assert.Equal(new System.Uri(home).AbsoluteUri, homeClicked);
+
+                bar.ButtonGoVisible = false;
+                b.Web.NavigateBarVisible = false;
+                bar.ButtonGoVisible = true;
+                b.Web.NavigateBarVisible = true;
+                Assert.True(bar.ButtonGoVisible);
+
+                bar.ButtonStyle = ValvivexWebBrowserSettings.buttonStyle.bsText;
+                Assert.Equal((BrowserResources.ButtonGoCaption, null), (Browser.Part<Button>(bar, "btnGo").Text, Browser.Part<Button>(bar, "btnGo").ImageList));
+                bar.ButtonStyle = ValvivexWebBrowserSettings.buttonStyle.bsIcon;
+                Assert.Equal(("", Browser.Part<ImageList>(bar, "imgButtons")), (Browser.Part<Button>(bar, "btnGo").Text, Browser.Part<Button>(bar, "btnGo").ImageList));
             }
         }
 
