@@ -616,7 +616,7 @@ namespace EldaBex
             string basicUrl = LocalStorage.ApplyOnUrl;
 
             if (Helpers.IsNullOrEmpty(basicUrl)
-                || ((basicUrl != string.Empty && basicUrl.Length < actualUrl.Length
+                || ((basicUrl != string.Empty && basicUrl.Length <= actualUrl.Length
                 && basicUrl == actualUrl.Substring(0, basicUrl.Length))))
             {
                 Logger.Info("Apply local storage.");

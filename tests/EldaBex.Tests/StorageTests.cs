@@ -75,6 +75,9 @@ namespace EldaBex.Tests
                 b.Loaded("other.html");
                 Ui.Pump(300);
                 Assert.Empty(Scripts(b, "other.html"));
+                b.Web.LocalStorage.ApplyOnUrl = new Uri(Ui.Page("exact.html", "Exact")).AbsoluteUri;
+                b.Web.Navigate(b.Web.LocalStorage.ApplyOnUrl);
+                Ui.WaitFor(() => Scripts(b, "exact.html").Count == 2);
             }
         }
 
