@@ -497,7 +497,7 @@ namespace EldaBex
         {
             Logger.Method(new LoggerParams("url", url));
 
-            if (HomeAddress == "about:blank")
+            if (HomeAddress == "about:blank" && !string.IsNullOrEmpty(url))
                 HomeAddress = url;
 
             if (this.DesignMode)
