@@ -22,15 +22,15 @@ namespace EldaBex
                 browser.GetZoomLevelAsync()
                 .ContinueWith(previous =>
                 {
-                    if (previous.IsCompleted)
+                    if (previous.Status == TaskStatus.RanToCompletion)
                     {
                         currentLevel = previous.Result;
                         OnCurrentLevelChange?.Invoke(this, new DoubleEvents(currentLevel + step));
                     }
                     else
                     {
-                        // Thrown inside the continuation, so the catch below never sees it.
-                        throw new InvalidOperationException("Unexpected failure of GetZoomLevelAsync", previous.Exception);
+                        // Logged here: the catch below never sees what the continuation throws.
+                        Logger.Exception(new InvalidOperationException("Unexpected failure of GetZoomLevelAsync", previous.Exception));
                     }
                 }, TaskContinuationOptions.ExecuteSynchronously);
             }

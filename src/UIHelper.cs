@@ -215,11 +215,14 @@ namespace EldaBex
                                                        new [] { 0f, 0f, 0f, 0.6f, 0 } , // Neprůhlednost nebo znepřístupnění
                                                        new [] { 0f, 0f, 0f, 0f, 1f }
                                            });
-                    ImageAttributes ia = new ImageAttributes();
-                    ia.SetColorMatrix(cm);
-                    // DrawIcon takes no ImageAttributes, so the icon is drawn as a bitmap. The
-                    // source rectangle is the whole icon in pixels.
-                    e.Graphics.DrawImage(icon.ToBitmap(), cellWorkingBounds, 0, 0, icon.Width, icon.Height, GraphicsUnit.Pixel, ia);
+                    using (ImageAttributes ia = new ImageAttributes())
+                    using (Bitmap bitmap = icon.ToBitmap())
+                    {
+                        ia.SetColorMatrix(cm);
+                        // DrawIcon takes no ImageAttributes, so the icon is drawn as a bitmap. The
+                        // source rectangle is the whole icon in pixels.
+                        e.Graphics.DrawImage(bitmap, cellWorkingBounds, 0, 0, icon.Width, icon.Height, GraphicsUnit.Pixel, ia);
+                    }
                 }
             }
 

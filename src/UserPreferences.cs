@@ -204,6 +204,8 @@ namespace EldaBex
             lock (_lockObj)
                 using (var storageFile = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null))
                 {
+                    // The settings held in memory go too, so a later Save does not write them back.
+                    _dt.DataSet.Clear();
                     storageFile.DeleteFile(_fileName);
                 }
         }

@@ -322,8 +322,6 @@ namespace EldaBex
                 // them are safe to route through here.
                 this.OnContextMenuCommand(this.browserControl, this.browser, null, null,
                     (CefMenuCommand)commandId, CefEventFlags.None);
-                this.OnContextMenuCommand(this.browserControl, this.browser, null, null,
-                    (CefMenuCommand)commandId, CefEventFlags.None);
             }
         }
 

@@ -278,6 +278,13 @@ namespace EldaBex
             {
                 try
                 {
+                    // Set before Cef.Initialize, which reads them.
+                    Logger.Info("CefSharpSettings");
+
+                    CefSharpSettings.ConcurrentTaskExecution = false;
+                    CefSharpSettings.SubprocessExitIfParentProcessClosed = true;
+                    CefSharpSettings.ShutdownOnExit = false;
+
                     if (!Cef.IsInitialized)
                     {
                         Logger.Info(@"Cef.IsInitialized == false");
@@ -294,9 +301,10 @@ namespace EldaBex
 
                         Logger.Info(String.Format("InitializeChromium.EnableHighDPISupport={0}", EnableHighDPISupport));
 
-                        // When cookies are accepted the application cache stays enabled ("0");
-                        // otherwise it is disabled.
-                        settings.CefCommandLineArgs.Add("disable-application-cache", AcceptedCookies ? "0" : "1");
+                        // When cookies are accepted the application cache stays enabled; otherwise it
+                        // is disabled. Chromium reads the switch's presence, not its value.
+                        if (!AcceptedCookies)
+                            settings.CefCommandLineArgs.Add("disable-application-cache", "1");
                         settings.CefCommandLineArgs.Add("mute-audio", "1");
 
                         string dataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
@@ -325,12 +333,6 @@ namespace EldaBex
                 }
                 finally
                 {
-                    Logger.Info("CefSharpSettings");
-
-                    CefSharpSettings.ConcurrentTaskExecution = false;
-                    CefSharpSettings.SubprocessExitIfParentProcessClosed = true;
-                    CefSharpSettings.ShutdownOnExit = false;
-
                     // A disposed control gets no browser, so Chromium may stay null and the
                     // members that use it would fail.
                     if (!IsDisposed)

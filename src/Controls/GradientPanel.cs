@@ -11,8 +11,8 @@ namespace EldaBex.Controls {
         /// degrees, so the default 90 runs top to bottom.
         /// </summary>
         protected override void OnPaint(PaintEventArgs e) {
-            LinearGradientBrush brush = new LinearGradientBrush(ClientRectangle, FromColor, BackColor, Angle);
-            e.Graphics.FillRectangle(brush, ClientRectangle);
+            using (LinearGradientBrush brush = new LinearGradientBrush(ClientRectangle, FromColor, BackColor, Angle))
+                e.Graphics.FillRectangle(brush, ClientRectangle);
             base.OnPaint(e);
         }
 

@@ -10,8 +10,8 @@ namespace EldaBex.Controls {
         /// The gradient covers the whole client area before the base draws the frame and caption.
         /// </summary>
         protected override void OnPaint(PaintEventArgs e) {
-            var brush = new LinearGradientBrush(ClientRectangle, FromColor, BackColor, Angle);
-            e.Graphics.FillRectangle(brush, ClientRectangle);
+            using (var brush = new LinearGradientBrush(ClientRectangle, FromColor, BackColor, Angle))
+                e.Graphics.FillRectangle(brush, ClientRectangle);
             base.OnPaint(e);
         }
 
