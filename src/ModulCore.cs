@@ -228,11 +228,12 @@ namespace EldaBex
             // USERNOTLOGGED.
             int _intUserId = 0;
 
-            // A null, empty or whitespace id means logout and sets USERNOTLOGGED (-1), but
-            // _authUserId is not reset here, so an earlier external key survives.
+            // A null, empty or whitespace id means logout: USERNOTLOGGED (-1), and the auth id is
+            // cleared so that it falls back to "-1" below.
             if (string.IsNullOrWhiteSpace(userId))
             {
                 _intUserId = LoginInfoConstants.USERNOTLOGGED;
+                _authUserId = string.Empty;
             }
             else
             {

@@ -55,7 +55,7 @@ namespace EldaBex.Tests
             Assert.Contains("ArgumentException", Ui.Traced(() => starter.Login("abc|x")));
             Assert.Equal((4015, "key|45"), (starter.core.AisUserId, starter.core.AisAuthUserId));
             starter.Login(" ");
-            Assert.Equal(-1, starter.core.AisUserId);
+            Assert.Equal((-1, "-1"), (starter.core.AisUserId, starter.core.AisAuthUserId));
             var core = new ModulCore("1");
             core.Login("");
             Assert.Equal("-1", core.AisAuthUserId);
