@@ -97,9 +97,10 @@ namespace EldaBex
             int nextByte = 0;
 
             if (offset != 0) throw new ArgumentException("musi byt nula", "offset");
-            // A zero pointer tells IStream.Read not to report the byte count, so pcbRead stays
-            // zero and the count is worked out from the data below.
-            IntPtr pcbRead = new IntPtr(0);
+            // IStream.Read reports the byte count through this pointer, so data holding zero bytes
+            // (UTF-16 text, for one) is counted whole.
+            IntPtr pcbRead = Marshal.AllocHGlobal(sizeof(int));
+            Marshal.WriteInt32(pcbRead, 0);
 
             // The whole buffer is zeroed first so the zero-byte search below cannot pick up bytes
             // left from an earlier call.
@@ -110,12 +111,11 @@ namespace EldaBex
                 inner.Read(buffer, count, pcbRead);
 
                 // hledání nulového znaku uvnitř
-                nextByte = pcbRead.ToInt32();
+                nextByte = Marshal.ReadInt32(pcbRead);
                 if (nextByte == 0)
                 {
-                    // The count is the position of the first zero byte. For example, 5 bytes of
-                    // text read into a 4096-byte buffer give 5. Data that itself holds a zero byte
-                    // is cut short there.
+                    // Only when no count was reported: it is taken as the position of the first
+                    // zero byte, which at the end of the stream is 0.
                     nextByte = Array.IndexOf<byte>(buffer, 0);
                     if (nextByte == -1)
                     {
@@ -126,9 +126,13 @@ namespace EldaBex
             }
             catch (Exception ex)
             {
-                // Read errors are logged and not rethrown, and the method then returns 0, which
-                // stream readers treat as end of stream.
+                // Read errors are logged and rethrown: a 0 would pass for the end of the stream.
                 valvivex.logger.Logger.Exception(ex, false);
+                throw;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(pcbRead);
             }
             return nextByte;
         }
@@ -168,9 +172,16 @@ namespace EldaBex
                     throw new ArgumentException("Neplatný parametr origin", "origin");
             }
             IntPtr plibNewPosition;
-            plibNewPosition = new IntPtr(0);
-            inner.Seek(offset, dwOrigin, plibNewPosition);
-            return plibNewPosition.ToInt64();
+            plibNewPosition = Marshal.AllocHGlobal(sizeof(long));
+            try
+            {
+                inner.Seek(offset, dwOrigin, plibNewPosition);
+                return Marshal.ReadInt64(plibNewPosition);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(plibNewPosition);
+            }
         }
 
         /// <summary>
@@ -195,7 +206,7 @@ namespace EldaBex
         /// </param>
         public override void Write(byte[] buffer, int offset, int count)
         {
-            if (count <= offset) return;
+            if (count <= 0) return;
             if (offset > 0)
             {
                 // IStream.Write has no offset parameter, so the requested slice is copied into its

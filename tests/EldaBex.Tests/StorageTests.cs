@@ -45,6 +45,8 @@ namespace EldaBex.Tests
                 Assert.Equal(1, b.Web.LocalStorage.Count());
                 Assert.Throws<ArgumentException>(() => b.Form.LocalStorageAdd(" ", "x"));
 
+                Ui.DismissingMessageBoxes(() => b.Web.LocalStorageFromXml(new HostStream(Storage(null, "fromUtf16", "1"), Encoding.Unicode)));
+                Assert.Equal("1", b.Web.LocalStorage.Collection["fromUtf16"]);
                 b.Web.LocalStorageFromXml(new HostStream(Storage(null, "fromStream", "1")));
                 b.Form.LocalStorageAdd("added", "2");
                 var doc = new XmlDocument();

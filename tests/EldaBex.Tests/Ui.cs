@@ -194,7 +194,13 @@ namespace EldaBex.Tests
     sealed class HostStream : IStream
     {
         private readonly MemoryStream data;
-        public HostStream(string text = "") { data = new MemoryStream(); var b = System.Text.Encoding.UTF8.GetBytes(text); data.Write(b, 0, b.Length); data.Position = 0; }
+        public HostStream(string text = "", System.Text.Encoding encoding = null)
+        {
+            data = new MemoryStream();
+            var b = encoding == null ? System.Text.Encoding.UTF8.GetBytes(text) : encoding.GetPreamble().Concat(encoding.GetBytes(text)).ToArray();
+            data.Write(b, 0, b.Length);
+            data.Position = 0;
+        }
         public string Text => System.Text.Encoding.UTF8.GetString(data.ToArray());
         public void Read(byte[] pv, int cb, IntPtr pcbRead) { int n = data.Read(pv, 0, cb); if (pcbRead != IntPtr.Zero) Marshal.WriteInt32(pcbRead, n); }
         public void Write(byte[] pv, int cb, IntPtr pcbWritten) { data.Write(pv, 0, cb); if (pcbWritten != IntPtr.Zero) Marshal.WriteInt32(pcbWritten, cb); }
