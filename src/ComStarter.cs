@@ -230,7 +230,7 @@ namespace EldaBex
             catch (Exception exc)
             {
                 MessageBox.Show(BrowserResources.Dialog_NoLoadTemplete + exc.Message);
-                throw new ApplicationException(BrowserResources.Dialog_NoLoadTemplete + exc.Message, exc.InnerException);
+                throw new ApplicationException(BrowserResources.Dialog_NoLoadTemplete + exc.Message, exc);
             }
 
 #if TRACE
@@ -241,6 +241,8 @@ namespace EldaBex
             {
                 this.browserForm = new EldaBexForm(xmlParamDoc);
             }
+            else
+                this.browserForm = null;    // the control goes into the host's window, not an earlier form
             Logger.Info("ValvivexWebBrowserFaktory.New()",
                     new LoggerParams("form", this.browserForm?.Name),
                     new LoggerParams("xml", xmlParamDoc.OuterXml));
