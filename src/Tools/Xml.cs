@@ -127,9 +127,8 @@ namespace EldaBex.Tools {
 			XmlNode ret = null;
 
 			try {
-				// Returns the matched node's first child, not the element. A match with no
-				// children counts as missing and a new element is appended.
-				ret = (DocumentElement.SelectSingleNode(xpath))?.FirstChild; // nalezení existujícího elementu
+				// An existing element is returned as it is, empty or not.
+				ret = DocumentElement.SelectSingleNode(xpath); // nalezení existujícího elementu
 				if (ret == null) { // neexistuje, tak se přidá
 					var nmPos = xpath.LastIndexOf('/');
 					if (nmPos < 0) {
@@ -168,7 +167,7 @@ namespace EldaBex.Tools {
 			XmlNode ret = null;
 
 			try {
-				ret = (DocumentElement.SelectSingleNode(xpath))?.FirstChild; // nalezení existujícího elementu
+				ret = DocumentElement.SelectSingleNode(xpath); // nalezení existujícího elementu
 				if (ret == null) { // neexistuje, tak se přidá
 					ret = InsertChild(xpath, value);
 				}

@@ -15,8 +15,7 @@ namespace valvivex.logger
     internal class LoggerCleaner : IDisposable
     {
         /// <summary>
-        /// Handle of the last compression started by CompressAndCleanLog; ReceiveResult waits only
-        /// on this one.
+        /// Handle of the last compression started by CompressAndCleanLog.
         /// </summary>
         private IAsyncResult asynchResultCompress
         {
@@ -29,8 +28,7 @@ namespace valvivex.logger
         }
 
         /// <summary>
-        /// Holds whichever delegate ran last, so a later FindAndCompressOldLog call replaces the
-        /// compression delegate used by ReceiveResult.
+        /// Holds whichever delegate ran last; ReceiveResult waits on that one's run.
         /// </summary>
         private object callback
         {
@@ -44,9 +42,11 @@ namespace valvivex.logger
         /// </summary>
         public void CompressAndCleanLog(LoggerStream logStream, String logFile, Boolean compressCurrentFile = true)
         {
-            // When compression is off, nothing runs here, so the age, count and size cleanup
-            // inside CompressAndClean is skipped as well.
-            if (LoggerSettings.Settings.CompressLog)
+            // The age, count and size cleanup inside CompressAndClean runs without compression
+            // too, so the run starts when any of them is set.
+            if (LoggerSettings.Settings.CompressLog || LoggerSettings.Settings.LogDeleteAfterDay > 0
+                || LoggerSettings.Settings.CountConfigPerDay > 0 || LoggerSettings.Settings.SizeMbLogsPerDay > 0
+                || LoggerSettings.Settings.SizeMbAllLogs > 0)
             {
                 CompressLogCallback compresslogcallback = new CompressLogCallback(CompressAndClean);
                 callback = compresslogcallback;
@@ -67,8 +67,6 @@ namespace valvivex.logger
                 FindOldLogsCallback FindOldLogscallback = new FindOldLogsCallback(FindAndCompressOldLogs);
                 callback = FindOldLogscallback;
 
-                // The handle is kept in asynchResultFind, but ReceiveResult waits on
-                // asynchResultCompress, not on this one.
                 asynchResultFind = FindOldLogscallback.BeginInvoke(null, null);
 
             }
@@ -351,13 +349,12 @@ namespace valvivex.logger
                     //pokud koncovka existuje v masce, tak ji tam dopisuju
                     if (Path.GetExtension(fileMask) == oneExtend)
                     {
-                        files = Directory.GetFiles(loggerStream.FileLogPath, fileMask);
+                        files = files.Concat(Directory.GetFiles(loggerStream.FileLogPath, fileMask)).ToArray();
                     }
                     else
                     {
-                        // files is assigned anew on each pass, so only the matches for the last
-                        // extension in the list reach the loop below.
-                        files = Directory.GetFiles(loggerStream.FileLogPath, fileMask + oneExtend);
+                        // The matches of every extension in the list are gathered.
+                        files = files.Concat(Directory.GetFiles(loggerStream.FileLogPath, fileMask + oneExtend)).ToArray();
                     }
                 }
 
@@ -397,19 +394,22 @@ namespace valvivex.logger
         /// </summary>
         public Boolean ReceiveResult(int timeout)
         {
-            // Throws NullReferenceException if CompressAndCleanLog never started a run, and also
-            // after Dispose, because both leave asynchResultCompress null.
-            Boolean waitHandle = asynchResultCompress.AsyncWaitHandle.WaitOne(timeout);
+            // Waits on the run of the delegate started last; with none started (or after Dispose)
+            // there is nothing to wait for.
+            IAsyncResult asynchResult = callback is FindOldLogsCallback ? asynchResultFind : asynchResultCompress;
+            if (asynchResult == null)
+                return true;
+            Boolean waitHandle = asynchResult.AsyncWaitHandle.WaitOne(timeout);
             if (waitHandle)
             {
                 if (callback is CompressLogCallback)
                 {
-                    ((CompressLogCallback)callback).EndInvoke(asynchResultCompress);
+                    ((CompressLogCallback)callback).EndInvoke(asynchResult);
                     return waitHandle;
                 }
                 if (callback is FindOldLogsCallback)
                 {
-                    ((FindOldLogsCallback)callback).EndInvoke(asynchResultCompress);
+                    ((FindOldLogsCallback)callback).EndInvoke(asynchResult);
                     return waitHandle;
                 }
                 else

@@ -49,10 +49,11 @@ namespace valvivex.logger
 
 			//inicializace souboru
 			WatchesFile = file;
-			//inicializace watches
+			//inicializace watches; an earlier watcher stops with its handles
+			fileSystemWatcher?.Dispose();
 			fileSystemWatcher = new FileSystemWatcher();
-			//cesta
-			fileSystemWatcher.Path = Path.GetDirectoryName(WatchesFile);
+			//cesta, also for a bare file name in the current directory
+			fileSystemWatcher.Path = Path.GetDirectoryName(Path.GetFullPath(WatchesFile));
 			//trideni pro zapisy a nejake pristupy.. nejakou technikou byla zmena souboru k ziskani eventu
 			fileSystemWatcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.LastAccess;
 
