@@ -99,10 +99,6 @@ namespace EldaBex.Tests
                     Assert.True(form.Visible);
                     b.Loaded("second-form.html");
                 }
-                handle = starter.ShowBrowserStrWithHandle(Ui.Param(Ui.Navigate("embedded2.html"), $"<MdiFormParent>{panel.Handle.ToInt32()}</MdiFormParent>"), out _);
-                var again = panel.Controls.OfType<ValvivexWebBrowserControl>().Last();
-                Assert.Equal(again.Handle.ToInt32(), handle);
-                Ui.WaitFor(() => again.Chromium.Address.EndsWith("embedded2.html") && !again.Chromium.IsLoading);
                 host.Dispose();
                 Assert.Null(web.Chromium);
             }

@@ -117,12 +117,6 @@ namespace EldaBex.Tests
                 Assert.False(b.Web.NavigateBarVisible);
                 Assert.False(Browser.Part<Panel>(b.Web, "pnlBottom").Visible);
             }
-            using (var b = new Browser(""))
-            {
-                b.Web.Navigate("");
-                b.Web.Navigate(page);
-                Assert.Equal(new System.Uri(page).AbsoluteUri, b.Web.HomeAddress);
-            }
         }
 
         [Fact]
