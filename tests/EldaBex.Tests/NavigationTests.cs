@@ -83,10 +83,11 @@ namespace EldaBex.Tests
                 b.Web.NavigateBarVisible = true;
                 Assert.True(bar.ButtonGoVisible);
 
+                var go = Browser.Part<Button>(bar, "btnGo");
                 bar.ButtonStyle = ValvivexWebBrowserSettings.buttonStyle.bsText;
-                Assert.Equal((BrowserResources.ButtonGoCaption, null), (Browser.Part<Button>(bar, "btnGo").Text, Browser.Part<Button>(bar, "btnGo").ImageList));
+                Assert.Equal((BrowserResources.ButtonGoCaption, null), (go.Text, go.ImageList));
                 bar.ButtonStyle = ValvivexWebBrowserSettings.buttonStyle.bsIcon;
-                Assert.Equal(("", Browser.Part<ImageList>(bar, "imgButtons")), (Browser.Part<Button>(bar, "btnGo").Text, Browser.Part<Button>(bar, "btnGo").ImageList));
+                Assert.Equal(("", Browser.Part<ImageList>(bar, "imgButtons")), (go.Text, go.ImageList));
             }
         }
 
