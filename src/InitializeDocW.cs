@@ -130,36 +130,36 @@ namespace EldaBex
         /// </summary>
         public bool TryGetDentistConnectionString(out string result)
         {
-            bool flag;
+            bool found;
             XmlNode node = element.SelectSingleNode("DentistConnectionString");
             if (node == null || string.IsNullOrWhiteSpace(node.InnerText))
             {
                 result = null;
-                flag = false;
+                found = false;
             }
             else
             {
                 result = node.InnerText.Trim();
-                flag = true;
+                found = true;
             }
-            return flag;
+            return found;
         }
 
         public bool TryGetDentistGuidZZ(out Guid result)
         {
-            bool flag;
+            bool found;
             XmlNode node = element.SelectSingleNode("DentistGuidZZ");
             // Missing or blank text gives Guid.Empty. Otherwise Guid.TryParse decides the result.
             if (node == null || string.IsNullOrWhiteSpace(node.InnerText))
             {
                 result = Guid.Empty;
-                flag = false;
+                found = false;
             }
             else
             {
-                flag = Guid.TryParse(node.InnerText, out result);
+                found = Guid.TryParse(node.InnerText, out result);
             }
-            return flag;
+            return found;
         }
 
 
@@ -170,27 +170,27 @@ namespace EldaBex
         public bool TryGetEneschopenkaEnable()
         {
             bool result = false;
-            string s, s1;
+            string xpath, ls;
             int productVersion = 0;
-            s = "aisDb/deploy/product[@productCode='{8FE2C676-72E8-4024-9066-710FE32112E8}']/s/@ls";
-            XmlNode node = element.SelectSingleNode(s);
+            xpath = "aisDb/deploy/product[@productCode='{8FE2C676-72E8-4024-9066-710FE32112E8}']/s/@ls";
+            XmlNode node = element.SelectSingleNode(xpath);
             if (node == null || string.IsNullOrWhiteSpace(node.InnerText))
             {
-                s1 = "";
+                ls = "";
             }
             else
             {
-                s1 = node.InnerText;
+                ls = node.InnerText;
                 // ls needs at least eight characters, or Substring throws
                 // ArgumentOutOfRangeException. Non-numeric text leaves productVersion 0, which
                 // makes the result false.
-                int.TryParse(s1.Substring(0, 8), out productVersion);
+                int.TryParse(ls.Substring(0, 8), out productVersion);
             }
 
-            if (s1 != "")
+            if (ls != "")
             {
-                s = "aisDb/schemas/schema[@name='eneschopenka']";
-                node = element.SelectSingleNode(s);
+                xpath = "aisDb/schemas/schema[@name='eneschopenka']";
+                node = element.SelectSingleNode(xpath);
                 if (node == null)
                 {
                     result = false;
@@ -214,18 +214,18 @@ namespace EldaBex
         {
             // version stays 0 whenever false is returned.
             version = 0;
-            bool flag;
-            String s = "aisDb/schemas/schema[@name='eneschopenka']/manifestEntry/@value";
-            XmlNode node = element.SelectSingleNode(s);
+            bool found;
+            String xpath = "aisDb/schemas/schema[@name='eneschopenka']/manifestEntry/@value";
+            XmlNode node = element.SelectSingleNode(xpath);
             if (node == null || string.IsNullOrWhiteSpace(node.InnerText))
             {
-                flag = false;
+                found = false;
             }
             else
             {
-                flag = int.TryParse(node.InnerText, out version);
+                found = int.TryParse(node.InnerText, out version);
             }
-            return flag;
+            return found;
         }
 
         /// <summary>
@@ -233,53 +233,53 @@ namespace EldaBex
         /// </summary>
         public bool TryGetAisType(out string result)
         {
-            bool flag = true;
+            bool found = true;
             XmlNode node = element.SelectSingleNode("aisDb/aisType");
             if (node == null || string.IsNullOrWhiteSpace(node.InnerText))
             {
-                flag = false;
+                found = false;
                 result = string.Empty;
             }
             else
             {
                 result = node.InnerText.Trim();
             }
-            return flag;
+            return found;
         }
         public bool TryGetAisUrl(out string result)
         {
-            bool flag = true;
+            bool found = true;
             XmlNode node = element.SelectSingleNode("aisDb/aisUrl");
             if (node == null || string.IsNullOrWhiteSpace(node.InnerText))
             {
-                flag = false;
+                found = false;
                 result = string.Empty;
             }
             else
             {
                 result = node.InnerText.Trim();
             }
-            return flag;
+            return found;
         }
 
         public bool TryGetNetType(out string result)
         {
-            bool flag;
+            bool found;
             XmlNode node = element.SelectSingleNode("NetType");
             int num;
             // The value must parse as an int but is returned as trimmed text, e.g. " 2 " gives
             // "2". "x" gives null and false.
             if (node == null || string.IsNullOrWhiteSpace(node.InnerText) || !int.TryParse(node.InnerText.Trim(), out num))
             {
-                flag = false;
+                found = false;
                 result = null;
             }
             else
             {
                 result = node.InnerText.Trim();
-                flag = true;
+                found = true;
             }
-            return flag;
+            return found;
         }
 
         /// <summary>
@@ -287,43 +287,43 @@ namespace EldaBex
         /// </summary>
         public bool TryGetServerName(out string serverName)
         {
-            bool flag;
+            bool found;
             XmlNode node = element.SelectSingleNode("ServerName");
             if (node == null || string.IsNullOrWhiteSpace(node.InnerText))
             {
-                flag = false;
+                found = false;
                 serverName = null;
             }
             else
             {
-                flag = true;
+                found = true;
                 serverName = node.InnerText.Trim();
             }
-            return flag;
+            return found;
         }
 
         public bool TryGetServerPort(out string result)
         {
-            bool flag;
+            bool found;
             XmlNode node = element.SelectSingleNode("ServerPort");
             if (node == null || string.IsNullOrWhiteSpace(node.InnerText))
             {
                 result = null;
-                flag = false;
+                found = false;
             }
             else
             {
                 result = node.InnerText.Trim();
-                flag = true;
+                found = true;
             }
-            return flag;
+            return found;
         }
 
         /// <param name="serverModulProductCode">PRODUCT_CODE serveru webWindows</param>
         private bool TryGetServerVersion(string serverModulProductCode, out Version serverVersion)
         {
-            string s = string.Format("aisDb/deploy/product[@productCode='{0}']/s[@pc='{0}']/@pv", serverModulProductCode);
-            XmlNode xmlNode = element.SelectSingleNode(s);
+            string xpath = string.Format("aisDb/deploy/product[@productCode='{0}']/s[@pc='{0}']/@pv", serverModulProductCode);
+            XmlNode xmlNode = element.SelectSingleNode(xpath);
             if (xmlNode == null || string.IsNullOrWhiteSpace(xmlNode.InnerText))
             {
                 serverVersion = null;

@@ -116,11 +116,11 @@ namespace EldaBex
                 return;
             }
 
-            var XD = new XmlDocument();
+            var xmlDoc = new XmlDocument();
             // Malformed XML throws from LoadXml before the list is cleared.
-            XD.LoadXml(xmlToString);
-            LoadFromXmlDoc(XD);
-            XD = null;
+            xmlDoc.LoadXml(xmlToString);
+            LoadFromXmlDoc(xmlDoc);
+            xmlDoc = null;
         }
 
         /// <summary>
@@ -165,9 +165,9 @@ namespace EldaBex
         /// <param name="xml">XML.</param>
         public void LoadFromXml(System.Runtime.InteropServices.ComTypes.IStream xml)
         {
-            var XD = StreamConventor.ToXmlDocument(xml);
-            LoadFromXmlDoc(XD);
-            XD = null;
+            var xmlDoc = StreamConventor.ToXmlDocument(xml);
+            LoadFromXmlDoc(xmlDoc);
+            xmlDoc = null;
         }
 
         /// <summary>

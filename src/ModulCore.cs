@@ -226,19 +226,19 @@ namespace EldaBex
             Logger.MethodAndTrace(new LoggerParams("userId", userId));
             // The value stays at 0 only until TryParse overwrites it; the empty branch sets it to
             // USERNOTLOGGED.
-            int _intUserId = 0;
+            int intUserId = 0;
 
             // A null, empty or whitespace id means logout: USERNOTLOGGED (-1), and the auth id is
             // cleared so that it falls back to "-1" below.
             if (string.IsNullOrWhiteSpace(userId))
             {
-                _intUserId = LoginInfoConstants.USERNOTLOGGED;
+                intUserId = LoginInfoConstants.USERNOTLOGGED;
                 _authUserId = string.Empty;
             }
             else
             {
-                var PartUserId = userId;
-                var ExternalProvideUserKey = string.Empty;
+                var partUserId = userId;
+                var externalProviderUserKey = string.Empty;
                 // Mohlo by se pak předpokládat že string je ve formátu intUserIDAIS|něcoJakoNazevProvideru|JeToAuthUserID.
                 // To je rozdelení "přirozeně", i takto lze v AIS uživatele rozlišovat.
                 if (userId.Contains(Convert.ToString('|')))
@@ -246,12 +246,12 @@ namespace EldaBex
                     // The split is limited to two parts, so later '|' characters stay in the key.
                     // Example: "4015|asdf|45" gives user 4015 and key "asdf|45".
                     var strings = userId.Split(new[] { '|' }, 2);
-                    PartUserId = strings[0];
-                    ExternalProvideUserKey = strings[1];
+                    partUserId = strings[0];
+                    externalProviderUserKey = strings[1];
                 }
                 // A non-numeric first part throws before any field changes, so the previous login
                 // state is kept.
-                bool bIsInt = Int32.TryParse(PartUserId, out _intUserId);
+                bool bIsInt = Int32.TryParse(partUserId, out intUserId);
                 if (!bIsInt)
                 {
                     throw new ArgumentException("Očekáváno číslo uživatele.", nameof(userId));
@@ -259,10 +259,10 @@ namespace EldaBex
 
                 // Without '|' this assigns an empty string, which then falls back to the numeric
                 // id below.
-                _authUserId = ExternalProvideUserKey;
+                _authUserId = externalProviderUserKey;
             }
 
-            _userId = _intUserId;
+            _userId = intUserId;
 
             // The auth id is never left blank after login: it falls back to the numeric id, for
             // example "4015", or "-1" when no user is logged in.

@@ -50,9 +50,9 @@ namespace EldaBex
         /// <summary>
         /// Doplní do nastavení Chromia přepínače příkazové řádky pro proxy.
         /// </summary>
-        /// <param name="cacheSettings">Nastavení Chromia</param>
+        /// <param name="settings">Nastavení Chromia</param>
         /// <param name="proxyOption">Nastavení proxy, může být null</param>
-        internal static void FromProxyInformation(CefSettings cacheSettings, ProxyOptions proxyOption)
+        internal static void FromProxyInformation(CefSettings settings, ProxyOptions proxyOption)
         {
             var proxyinfo = GetProxyInformation();
             switch (proxyinfo.AccessType)
@@ -61,24 +61,24 @@ namespace EldaBex
                     {
                         // A direct WinINet connection uses the explicit proxy options when they
                         // are given, and otherwise turns the proxy off completely.
-                        if (proxyOption == null) cacheSettings.CefCommandLineArgs.Add("no-proxy-server");
+                        if (proxyOption == null) settings.CefCommandLineArgs.Add("no-proxy-server");
                         else
                         {
                             var item = proxyOption.IP + ":" + proxyOption.Port;
-                            cacheSettings.CefCommandLineArgs.Add("proxy-server", item);
+                            settings.CefCommandLineArgs.Add("proxy-server", item);
                         }
                         break;
                     }
                 case InternetOpenType.Proxy:
                     {
-                        cacheSettings.CefCommandLineArgs.Add("proxy-server", proxyinfo.ProxyAddress);
+                        settings.CefCommandLineArgs.Add("proxy-server", proxyinfo.ProxyAddress);
                         break;
                     }
                 case InternetOpenType.PreConfig:
                     {
                         // A preconfigured WinINet setting is left to Chromium's own proxy
                         // auto-detection.
-                        cacheSettings.CefCommandLineArgs.Add("proxy-auto-detect");
+                        settings.CefCommandLineArgs.Add("proxy-auto-detect");
                         break;
                     }
                 default:
@@ -163,16 +163,16 @@ namespace EldaBex
         private static ProxyOptions FromSystem()
         {
             Logger.Method();
-            var nc = CredentialCache.DefaultNetworkCredentials;
+            var credentials = CredentialCache.DefaultNetworkCredentials;
             var proxy = WebRequest.DefaultWebProxy;
-            var TestUri = new Uri(@"https://www.google.com");
-            var TestUriPH = proxy.GetProxy(TestUri);
+            var testUri = new Uri(@"https://www.google.com");
+            var proxyUri = proxy.GetProxy(testUri);
             // GetProxy returns the test address itself when no proxy applies to it, which means
             // there is no system proxy.
-            if (TestUri == TestUriPH) return null;
-            if (Helpers.IsNotNullOrEmpty(TestUriPH.Host + TestUriPH.Port.ToString()))
+            if (testUri == proxyUri) return null;
+            if (Helpers.IsNotNullOrEmpty(proxyUri.Host + proxyUri.Port.ToString()))
                 Logger.Info("Set Chromium.Proxy by DefaultWebProxy");
-            return new ProxyOptions(TestUriPH.Host, TestUriPH.Port.ToString(), nc.UserName, nc.Password);
+            return new ProxyOptions(proxyUri.Host, proxyUri.Port.ToString(), credentials.UserName, credentials.Password);
         }
 
         /// <summary>

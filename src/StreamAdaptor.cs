@@ -94,7 +94,7 @@ namespace EldaBex
         /// </returns>
         public override int Read(byte[] buffer, int offset, int count)
         {
-            int nextByte = 0;
+            int bytesRead = 0;
 
             if (offset != 0) throw new ArgumentException("musi byt nula", "offset");
             // IStream.Read reports the byte count through this pointer, so data holding zero bytes
@@ -111,16 +111,16 @@ namespace EldaBex
                 inner.Read(buffer, count, pcbRead);
 
                 // hledání nulového znaku uvnitř
-                nextByte = Marshal.ReadInt32(pcbRead);
-                if (nextByte == 0)
+                bytesRead = Marshal.ReadInt32(pcbRead);
+                if (bytesRead == 0)
                 {
                     // Only when no count was reported: it is taken as the position of the first
                     // zero byte, which at the end of the stream is 0.
-                    nextByte = Array.IndexOf<byte>(buffer, 0);
-                    if (nextByte == -1)
+                    bytesRead = Array.IndexOf<byte>(buffer, 0);
+                    if (bytesRead == -1)
                     {
                         // No zero byte means the buffer was filled completely.
-                        nextByte = buffer.Length;
+                        bytesRead = buffer.Length;
                     }
                 }
             }
@@ -134,7 +134,7 @@ namespace EldaBex
             {
                 Marshal.FreeHGlobal(pcbRead);
             }
-            return nextByte;
+            return bytesRead;
         }
 
         /// <summary>

@@ -51,9 +51,9 @@ namespace EldaBex
         {
             // When the manipulator reports XML DOM document support, the data go through it.
             // Otherwise the raw bytes are written straight to the IStream.
-            var convo = new XMLDOMDocumentManipulator(outStream);
-            if (convo.IsXMLDOMDocumentSupported())
-                convo.SaveToXMLDOMDocument(data);
+            var manipulator = new XMLDOMDocumentManipulator(outStream);
+            if (manipulator.IsXMLDOMDocumentSupported())
+                manipulator.SaveToXMLDOMDocument(data);
             else
                 outStream.Write(data, data.Length, IntPtr.Zero);
         }

@@ -304,11 +304,11 @@ namespace EldaBex
                     // result depends on where the process was started.
                     var workingDir = Directory.GetCurrentDirectory();
                     var rootDir = Directory.GetDirectoryRoot(workingDir);
-                    var DriveIfo = new DriveInfo(rootDir);
+                    var driveInfo = new DriveInfo(rootDir);
 
                     // Only a path of the form "X:\..." on a network drive is converted. UNC
                     // working directories and local drives keep the plain file name.
-                    if (DriveIfo.DriveType == DriveType.Network && workingDir.Substring(1, 1) == ":" && workingDir.Substring(2, 1) == "\\")
+                    if (driveInfo.DriveType == DriveType.Network && workingDir.Substring(1, 1) == ":" && workingDir.Substring(2, 1) == "\\")
                     {
                         var drive = new StringBuilder(255);
                         var bufferSize = drive.Capacity;

@@ -269,13 +269,13 @@ namespace EldaBex
                                     contextMenu.MenuItems.Add("-");
                                     continue;
                                 }
-                                var SubsubmenuItem = CreateMenuItem(subItem);
-                                if (SubsubmenuItem != null)
+                                var subsubmenuItem = CreateMenuItem(subItem);
+                                if (subsubmenuItem != null)
                                 {
                                     // Submenu items go through the Tag command id, not through a
                                     // captured lambda.
-                                    SubsubmenuItem.Click += OnClick_SubMenu;
-                                    submenuItem.MenuItems.Add(SubsubmenuItem);
+                                    subsubmenuItem.Click += OnClick_SubMenu;
+                                    submenuItem.MenuItems.Add(subsubmenuItem);
                                 }
                             }
                         }

@@ -74,18 +74,18 @@ namespace EldaBex
                 {
                     value = Base64Helper.FromBase64(value);
                     Tools.Xml xml = new Tools.Xml(value);
-                    foreach (XmlElement xn in xml.SelectNodes("*/localStorage/add"))
+                    foreach (XmlElement item in xml.SelectNodes("*/localStorage/add"))
                     {
                         // Keys match case-insensitively; "user" and "username" both set the user
                         // name, and a later match overwrites an earlier one.
-                        if (xn.SelectSingleNode("key")?.InnerText.ToLower() == "user" || xn.SelectSingleNode("key")?.InnerText.ToLower() == "username")
+                        if (item.SelectSingleNode("key")?.InnerText.ToLower() == "user" || item.SelectSingleNode("key")?.InnerText.ToLower() == "username")
                         {
-                            credentional.username = xn.SelectSingleNode("value")?.InnerText;
+                            credentional.username = item.SelectSingleNode("value")?.InnerText;
                         }
 
-                        if (xn.SelectSingleNode("key")?.InnerText.ToLower() == "password")
+                        if (item.SelectSingleNode("key")?.InnerText.ToLower() == "password")
                         {
-                            credentional.password = xn.SelectSingleNode("value")?.InnerText;
+                            credentional.password = item.SelectSingleNode("value")?.InnerText;
                         }
                     }
 
@@ -108,15 +108,15 @@ namespace EldaBex
                     // storage XML fails to parse its entries.
                     try
                     {
-                        foreach (XmlElement xn in inner.DocumentElement.SelectNodes("browser/headers/add"))
+                        foreach (XmlElement item in inner.DocumentElement.SelectNodes("browser/headers/add"))
                         {
-                            string k = xn.SelectSingleNode("key")?.InnerText;
+                            string key = item.SelectSingleNode("key")?.InnerText;
                             // Authorization from storage wins over a configured header of the same
                             // key; a duplicate configured key keeps its first value, and an entry
                             // without a key is skipped.
-                            if (k != null && !this._headers.ContainsKey(k))
+                            if (key != null && !this._headers.ContainsKey(key))
                             {
-                                this._headers.Add(k, xn.SelectSingleNode("value")?.InnerText);
+                                this._headers.Add(key, item.SelectSingleNode("value")?.InnerText);
                             }
                         }
                     }
@@ -134,9 +134,9 @@ namespace EldaBex
             IBrowser browser, IFrame frame, IRequest request, IRequestCallback callback)
         {
             NameValueCollection headers = request.Headers;
-            foreach (var _h in this._headers)
+            foreach (var header in this._headers)
             {
-                headers[_h.Key] = _h.Value;
+                headers[header.Key] = header.Value;
             }
             
             string version = $"{System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()}";

@@ -104,8 +104,8 @@ namespace EldaBex
             this.Visible = false;
 
             // CloseOnEscape is false unless the parameter is present and true.
-            if (XmlTool.SelectValue(xmlParam, "browser_param/form/closeOnEscape", out bool? vis))
-                CloseOnEscape = vis.GetValueOrDefault();
+            if (XmlTool.SelectValue(xmlParam, "browser_param/form/closeOnEscape", out bool? closeOnEscape))
+                CloseOnEscape = closeOnEscape.GetValueOrDefault();
 
             String s;
             if (XmlTool.SelectValue(xmlParam, "browser_param/browser/localStorage", out s))
@@ -363,7 +363,7 @@ namespace EldaBex
                         }
 
                         Chromium.AddressChanged += OnAddressChanged;
-                        Chromium.LoadingStateChanged += OnLoadingsStateChange;
+                        Chromium.LoadingStateChanged += OnLoadingStateChange;
                         Chromium.LoadError += OnLoadError_Chromium;
                         Chromium.FrameLoadEnd += OnFrameLoadEnd;
 
@@ -376,9 +376,9 @@ namespace EldaBex
 
                         Chromium.ConsoleMessage += OnConsoleMessage;
 
-                        ValvivexMenuHandler la = new ValvivexMenuHandler();
-                        la.OnUserChangeSize += OnUserChangeSize;
-                        Chromium.MenuHandler = la;
+                        ValvivexMenuHandler menuHandler = new ValvivexMenuHandler();
+                        menuHandler.OnUserChangeSize += OnUserChangeSize;
+                        Chromium.MenuHandler = menuHandler;
                         Chromium.FocusHandler = new ValvivexFocusHandler(PostMessageToParent);
                         Chromium.RequestHandler = new ValvivexRequestHandler(new Tools.Xml(xmlParam));
                         Chromium.FrameLoadStart += OnFrameLoadStart;
@@ -709,11 +709,11 @@ namespace EldaBex
                 // zoom.
                 if (LoadUrl.Contains(domain))
                 {
-                    var browser_param = ManagePreferences.RestoreBrowserPreferences(domain);
-                    if (Helpers.IsNull(browser_param))
+                    var preferences = ManagePreferences.RestoreBrowserPreferences(domain);
+                    if (Helpers.IsNull(preferences))
                         return;
 
-                    string sz = browser_param["browser_zoom"];
+                    string sz = preferences["browser_zoom"];
                     // A missing browser_zoom entry resets the zoom to 0, which SetZoom then stores
                     // back for the page shown.
                     double dblZoom = sz != null ? ConversionHelper.ToSingle(sz) : 0;
@@ -790,7 +790,7 @@ namespace EldaBex
             }
         }
 
-        private void OnLoadingsStateChange(object sender, LoadingStateChangedEventArgs args)
+        private void OnLoadingStateChange(object sender, LoadingStateChangedEventArgs args)
         {
             Logger.BrowserMethod();
 
@@ -983,7 +983,7 @@ namespace EldaBex
             SetZoom(0);
         }
 
-        private void OnScrool_tbZoom(object sender, ScrollEventArgs e)
+        private void OnScroll_tbZoom(object sender, ScrollEventArgs e)
         {
             SetZoom((double)tbZoom.Value);
         }
@@ -1078,7 +1078,7 @@ namespace EldaBex
             this.tbZoom.TickDivide = 1F;
             this.tbZoom.Value = new decimal(new int[] { 3, 0, 0, -2147483648 });
             this.tbZoom.ValueChanged += new System.EventHandler(this.OnValueChange_tbZoom);
-            this.tbZoom.Scroll += new System.Windows.Forms.ScrollEventHandler(this.OnScrool_tbZoom);
+            this.tbZoom.Scroll += new System.Windows.Forms.ScrollEventHandler(this.OnScroll_tbZoom);
             // 
             // lblProcenta
             // 

@@ -29,29 +29,29 @@ namespace EldaBex
 
             // Each setting changes its property only when the XML value is found; absent keys keep
             // the defaults.
-            if (XmlTool.SelectValue(xmlConfig, "browser_param/form/enableHighDPISupport", out bool? ehi))
+            if (XmlTool.SelectValue(xmlConfig, "browser_param/form/enableHighDPISupport", out bool? highDpi))
             {
-                EnableHighDPISupport = ehi.GetValueOrDefault(true);
+                EnableHighDPISupport = highDpi.GetValueOrDefault(true);
             }
 
-            if (XmlTool.SelectValue(xmlConfig, "browser_param/form/modal", out bool? mod))
+            if (XmlTool.SelectValue(xmlConfig, "browser_param/form/modal", out bool? modal))
             {
-                IsShowModal = (bool)mod;
+                IsShowModal = (bool)modal;
             }
 
-            if (XmlTool.SelectValue(xmlConfig, "browser_param/form/topMost", out bool? top))
+            if (XmlTool.SelectValue(xmlConfig, "browser_param/form/topMost", out bool? topMost))
             {
-                IsShowTopMost = (bool)top;
+                IsShowTopMost = (bool)topMost;
             }
 
             // An MDI parent handle takes precedence over form/parent and forces non-modal,
             // non-topmost display.
-            if (XmlTool.SelectValue(xmlConfig, "browser_param/form/MdiFormParent", out int? fhwnd) && fhwnd != 0)
+            if (XmlTool.SelectValue(xmlConfig, "browser_param/form/MdiFormParent", out int? mdiFormParent) && mdiFormParent != 0)
             {
                 IsMdiChild = true;
                 IsShowModal = false;
                 IsShowTopMost = false;
-                this.WebControlParent((int)fhwnd);
+                this.WebControlParent((int)mdiFormParent);
             }
             else if (XmlTool.SelectValue(xmlConfig, "browser_param/form/parent", out int? hwnd))
             {

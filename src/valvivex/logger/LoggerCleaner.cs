@@ -48,12 +48,12 @@ namespace valvivex.logger
                 || LoggerSettings.Settings.CountConfigPerDay > 0 || LoggerSettings.Settings.SizeMbLogsPerDay > 0
                 || LoggerSettings.Settings.SizeMbAllLogs > 0)
             {
-                CompressLogCallback compresslogcallback = new CompressLogCallback(CompressAndClean);
-                callback = compresslogcallback;
+                CompressLogCallback compressLogCallback = new CompressLogCallback(CompressAndClean);
+                callback = compressLogCallback;
 
                 // Runs CompressAndClean on a thread-pool thread through delegate BeginInvoke; the
                 // caller does not wait unless it calls ReceiveResult.
-                asynchResultCompress = compresslogcallback.BeginInvoke(logFile, logStream, compressCurrentFile, null, null);
+                asynchResultCompress = compressLogCallback.BeginInvoke(logFile, logStream, compressCurrentFile, null, null);
             }
         }
 
@@ -64,10 +64,10 @@ namespace valvivex.logger
         {
             if (LoggerSettings.Settings.CompressLog)
             {
-                FindOldLogsCallback FindOldLogscallback = new FindOldLogsCallback(FindAndCompressOldLogs);
-                callback = FindOldLogscallback;
+                FindOldLogsCallback findOldLogsCallback = new FindOldLogsCallback(FindAndCompressOldLogs);
+                callback = findOldLogsCallback;
 
-                asynchResultFind = FindOldLogscallback.BeginInvoke(null, null);
+                asynchResultFind = findOldLogsCallback.BeginInvoke(null, null);
 
             }
         }
