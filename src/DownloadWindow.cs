@@ -41,7 +41,7 @@ namespace EldaBex
                 stop = value;
                 // Close goes through Invoke so the setter can run off the UI thread, which needs
                 // the window handle to exist.
-                if (this != null) Invoke(new MethodInvoker(() =>
+                Invoke(new MethodInvoker(() =>
                 {
                     this.Close();
                 }));
@@ -57,7 +57,7 @@ namespace EldaBex
         {
             // Only calls from a non-UI thread update the window. currentSize must stay within
             // 0..pb.Maximum, or setting Value throws ArgumentOutOfRangeException.
-            if (!this.IsDisposed && this.InvokeRequired && this != null) Invoke(new MethodInvoker(() =>
+            if (!this.IsDisposed && this.InvokeRequired) Invoke(new MethodInvoker(() =>
             {
                 this.pb.Value = Convert.ToInt32(currentSize);
                 this.lblInfo.Text = string.Format(infoText, DownloadFileName, FileSizeFormater.FormatSize(currentSize), FileSizeFormater.FormatSize(TotalSize));

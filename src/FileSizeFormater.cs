@@ -14,7 +14,7 @@ namespace EldaBex
         public static string FormatSize(long bytes)
         {
             int counter = 0;
-            decimal number = (decimal)bytes;
+            decimal number = bytes;
             while (Math.Round(number / 1024) >= 1)
             {
                 number = number / 1024;

@@ -56,7 +56,7 @@ namespace EldaBex
         /// <returns></returns>
         public static bool IsNull(this object sender)
         {
-            return sender == null ? true : false;
+            return sender == null;
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace EldaBex
         /// <returns></returns>
         public static bool IsNotNull(this object sender)
         {
-            return sender == null ? false : true;
+            return sender != null;
         }
     }
 }

@@ -266,10 +266,9 @@ namespace EldaBex
         {
             bool found;
             XmlNode node = element.SelectSingleNode("NetType");
-            int num;
             // The value must parse as an int but is returned as trimmed text, e.g. " 2 " gives
             // "2". "x" gives null and false.
-            if (node == null || string.IsNullOrWhiteSpace(node.InnerText) || !int.TryParse(node.InnerText.Trim(), out num))
+            if (node == null || string.IsNullOrWhiteSpace(node.InnerText) || !int.TryParse(node.InnerText.Trim(), out _))
             {
                 found = false;
                 result = null;

@@ -120,7 +120,6 @@ namespace EldaBex
             // Malformed XML throws from LoadXml before the list is cleared.
             xmlDoc.LoadXml(xmlToString);
             LoadFromXmlDoc(xmlDoc);
-            xmlDoc = null;
         }
 
         /// <summary>
@@ -165,9 +164,7 @@ namespace EldaBex
         /// <param name="xml">XML.</param>
         public void LoadFromXml(System.Runtime.InteropServices.ComTypes.IStream xml)
         {
-            var xmlDoc = StreamConventor.ToXmlDocument(xml);
-            LoadFromXmlDoc(xmlDoc);
-            xmlDoc = null;
+            LoadFromXmlDoc(StreamConventor.ToXmlDocument(xml));
         }
 
         /// <summary>

@@ -184,14 +184,12 @@ namespace EldaBex
             {
                 return null;
             }
-            var key = modulOrUrl;
-
-            if (string.IsNullOrEmpty(key))
+            if (string.IsNullOrEmpty(modulOrUrl))
             {
                 return null;
             }
 
-            var wrapper = new FormPreferencesWrapper(key, persisitor);
+            var wrapper = new FormPreferencesWrapper(modulOrUrl, persisitor);
             // Saves the wrapper immediately after creating it, with no values set here.
             wrapper.Save();
 
@@ -256,16 +254,12 @@ namespace EldaBex
             {
                 return null;
             }
-            var key = modulOrUrl;
-
-            if (string.IsNullOrEmpty(key))
+            if (string.IsNullOrEmpty(modulOrUrl))
             {
                 return null;
             }
 
-            var wrapper = new FormPreferencesWrapper(key, persisitor);
-
-            return wrapper;
+            return new FormPreferencesWrapper(modulOrUrl, persisitor);
         }
 
 

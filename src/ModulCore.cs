@@ -241,7 +241,7 @@ namespace EldaBex
                 var externalProviderUserKey = string.Empty;
                 // Mohlo by se pak předpokládat že string je ve formátu intUserIDAIS|něcoJakoNazevProvideru|JeToAuthUserID.
                 // To je rozdelení "přirozeně", i takto lze v AIS uživatele rozlišovat.
-                if (userId.Contains(Convert.ToString('|')))
+                if (userId.Contains("|"))
                 {
                     // The split is limited to two parts, so later '|' characters stay in the key.
                     // Example: "4015|asdf|45" gives user 4015 and key "asdf|45".
@@ -251,8 +251,7 @@ namespace EldaBex
                 }
                 // A non-numeric first part throws before any field changes, so the previous login
                 // state is kept.
-                bool bIsInt = Int32.TryParse(partUserId, out intUserId);
-                if (!bIsInt)
+                if (!Int32.TryParse(partUserId, out intUserId))
                 {
                     throw new ArgumentException("Očekáváno číslo uživatele.", nameof(userId));
                 }

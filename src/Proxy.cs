@@ -195,10 +195,6 @@ namespace EldaBex
                 if (result == null)
                 {
                     result = FromSystem();
-                    if (result == null)
-                    {
-                        result = null;
-                    }
                 }
             }
 

@@ -34,8 +34,7 @@ namespace EldaBex
             if (Helpers.IsNotNullOrEmpty(value))
                 data = System.Text.Encoding.UTF8.GetBytes(value);
 
-            MemoryStream ms = new MemoryStream(data);
-            ToIStream(outStream, ms.ToArray());
+            ToIStream(outStream, data);
         }
 
         /// <summary>
@@ -70,7 +69,7 @@ namespace EldaBex
         public static string ToString(IStream inStream)
         {
             // This is null whenever ToXmlDocument gives null.
-            return ToXmlDocument(inStream)?.OuterXml.ToString();
+            return ToXmlDocument(inStream)?.OuterXml;
         }
 
         /// <summary>

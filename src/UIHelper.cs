@@ -272,8 +272,7 @@ namespace EldaBex
                 {
                     return control.Site.DesignMode;
                 }
-                Control parentCtrl = control.Parent;
-                control = parentCtrl;
+                control = control.Parent;
             }
             while (control != null);
 

@@ -172,7 +172,6 @@ namespace EldaBex
         /// </returns>
         public bool OnKeyEvent(IWebBrowser chromiumWebBrowser, IBrowser browser, KeyType type, int windowsKeyCode, int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey)
         {
-            bool result = false;
             Keys key = Keys.None;
             // Codes up to 12 leave the key as None, so only modifier flags are reported.
             // Enum.Parse on the numeric text accepts any number, including values with no Keys
@@ -197,7 +196,7 @@ namespace EldaBex
                     break;
             }
             // This is always false, so the browser still handles every key after the handlers run.
-            return result;
+            return false;
         }
     }
 }

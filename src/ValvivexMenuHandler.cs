@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using valvivex.logger;
 using System.Runtime.InteropServices;
-using EldaBex;
 
 namespace EldaBex
 {
@@ -142,7 +141,7 @@ namespace EldaBex
                     break;
                 case PrintAsPdf:
                     // The save dialog must run on the UI thread of the browser's parent control.
-                    Helpers.SafeCall(((ChromiumWebBrowser)browserControl).Parent, () =>
+                    Helpers.SafeCall(web.Parent, () =>
                     {
                         SaveFileDialog dialog = new SaveFileDialog
                         {

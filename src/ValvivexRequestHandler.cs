@@ -139,7 +139,7 @@ namespace EldaBex
                 headers[header.Key] = header.Value;
             }
             
-            string version = $"{System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()}";
+            string version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
             // Set after the custom headers, so a configured User-Agent is always replaced.
             headers["User-Agent"] = $"EldaBex {version}, Chromium {ValvivexWebBrowserControl.ChromiumProductVersion}";

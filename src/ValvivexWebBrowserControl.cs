@@ -357,7 +357,6 @@ namespace EldaBex
                             Chromium.BrowserSettings.JavascriptCloseWindows = CefState.Enabled;
                             Chromium.BrowserSettings.JavascriptDomPaste = CefState.Enabled;
                             Chromium.BrowserSettings.LocalStorage = CefState.Enabled;
-                            Chromium.BrowserSettings.JavascriptAccessClipboard = CefState.Enabled;
                             Chromium.BrowserSettings.RemoteFonts = CefState.Enabled;
                             Chromium.BrowserSettings.WebGl = CefState.Enabled;
                         }
@@ -900,9 +899,7 @@ namespace EldaBex
 
         public bool OnContextMenuCommands(IWebBrowser browserControl, IBrowser browser, IFrame frame, IContextMenuParams parameters, CefMenuCommand commandId, CefEventFlags eventFlags)
         {
-            bool returneZamlčet = true;
-
-            return returneZamlčet;
+            return true;
         }
 
         private void OnTitleChanged_Chromium(object sender, TitleChangedEventArgs e)
@@ -923,7 +920,7 @@ namespace EldaBex
                 try
                 {
                     // The reset label is enabled only while the zoom differs from 0.
-                    lblReset.Enabled = tbZoom.Value != 0 ? true : false;
+                    lblReset.Enabled = tbZoom.Value != 0;
                     string percent = PageZoomHelper.GetCurrentProc((double)tbZoom.Value).ToString();
                     lblProcenta.Text = percent + "%";
                 }

@@ -115,7 +115,7 @@ namespace EldaBex
 		/// </summary>
 		public IntPtr FormControlParent { get; set; } = IntPtr.Zero;
 
-		public IntPtr DlgOwner { get; set; } = new IntPtr(0);
+		public IntPtr DlgOwner { get; set; } = IntPtr.Zero;
 
         /// <summary>
         /// Browser form IsDisposed
@@ -234,7 +234,7 @@ namespace EldaBex
             {
                 if (Uri.TryCreate(_homeAddress, UriKind.Absolute, out Uri uri))
                 {
-                    return uri.AbsoluteUri.ToString();
+                    return uri.AbsoluteUri;
                 }
 
                 return null;

@@ -285,7 +285,7 @@ namespace EldaBex
         {
             // Reloading from OuterXml puts the same instance into a freshly parsed state; the
             // caller's document is changed in place, not copied.
-            sourceXml.LoadXml(sourceXml.OuterXml.ToString());
+            sourceXml.LoadXml(sourceXml.OuterXml);
 
             XmlTool.RemoveElementFromXml(sourceXml, path);
 

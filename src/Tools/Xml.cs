@@ -80,9 +80,7 @@ namespace EldaBex.Tools {
 
 		// Implementace IDisposable
 		public void Dispose() {
-			if (this != null) {
-				this.RemoveAll();
-			}
+			this.RemoveAll();
 		}
 
 		/// <summary>
@@ -90,7 +88,7 @@ namespace EldaBex.Tools {
 		/// the base ToString.
 		/// </summary>
 		new public string ToString() {
-			return OuterXml?.ToString();
+			return OuterXml;
 		}
 
 		public void Assign(XmlDocument newXml) {

@@ -84,7 +84,7 @@ namespace valvivex.logger
 
             // Log names start with the assembly name with dots turned to underscores, so "a.b"
             // gives the prefix "a_b".
-            var fileLog = string.Format("{0}.log", Assembly.GetExecutingAssembly().GetName().Name.ToString().Replace('.', '_'));
+            var fileLog = string.Format("{0}.log", Assembly.GetExecutingAssembly().GetName().Name.Replace('.', '_'));
 
             //pokud je posledni den, kdy se mela komprimace provest, tak se sem posune nebo to znovu zkkontroluje, pokud je potreba
             for (int i = 1; i <= LoggerSettings.Settings.LogDeleteAfterDay; i++)
@@ -97,7 +97,7 @@ namespace valvivex.logger
                 foreach (String fileName in Directory.GetFiles(LoggerSettings.Settings.PathLog, fileMask + ".log"))
                 {
                     //najdu aktualni soubor pro archive
-                    string baseName = Path.GetFileNameWithoutExtension(String.Format("{0}.log", Assembly.GetExecutingAssembly().GetName().Name.ToString().Replace('.', '_'))); //log_datum_index_partial.zip
+                    string baseName = Path.GetFileNameWithoutExtension(String.Format("{0}.log", Assembly.GetExecutingAssembly().GetName().Name.Replace('.', '_'))); //log_datum_index_partial.zip
                     string mask = String.Format("{0}_{1}", baseName, DateTime.Today.AddDays(-i).ToString("yyyyMMdd"));
                     string fileLogName = mask.Replace("*", "");
 
