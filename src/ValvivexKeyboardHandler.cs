@@ -74,11 +74,11 @@ namespace EldaBex
             isKeyboardShortcut = false;
             // Tab, Shift+Tab and the arrow keys are left to the page so focus and caret movement
             // keep working inside the browser.
-            if ((windowsKeyCode == 9) // Tab (s podporou Shift)
-                || (windowsKeyCode == 37) // Left
-                || (windowsKeyCode == 38) // Up
-                || (windowsKeyCode == 40) // Down
-                || (windowsKeyCode == 39)) // Right
+            if ((windowsKeyCode == (int)Keys.Tab) // s podporou Shift
+                || (windowsKeyCode == (int)Keys.Left)
+                || (windowsKeyCode == (int)Keys.Up)
+                || (windowsKeyCode == (int)Keys.Down)
+                || (windowsKeyCode == (int)Keys.Right))
             {
                 return false; // Tyto klávesy zpracuje přímo prohlížeč
             }
@@ -173,10 +173,9 @@ namespace EldaBex
         public bool OnKeyEvent(IWebBrowser chromiumWebBrowser, IBrowser browser, KeyType type, int windowsKeyCode, int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey)
         {
             Keys key = Keys.None;
-            // Codes up to 12 leave the key as None, so only modifier flags are reported.
-            // Enum.Parse on the numeric text accepts any number, including values with no Keys
-            // name.
-            if (windowsKeyCode > 12) key = (Keys)(Enum.Parse(typeof(Keys), windowsKeyCode.ToString()));
+            // Codes up to 12 leave the key as None, so only modifier flags are reported. Any
+            // other number is taken as it is, including values with no Keys name.
+            if (windowsKeyCode > 12) key = (Keys)windowsKeyCode;
             if ((modifiers & CefEventFlags.ControlDown) == CefEventFlags.ControlDown) key = key | Keys.Control;
             if ((modifiers & CefEventFlags.ShiftDown) == CefEventFlags.ShiftDown) key = key | Keys.Shift;
             if ((modifiers & CefEventFlags.AltDown) == CefEventFlags.AltDown) key = key | Keys.Alt;
