@@ -156,39 +156,39 @@ namespace EldaBex
                 if (Helpers.IsNotNull(xmlParam.SelectNodes("browser_param/browser/navigate/file"))
                     && Helpers.IsNullOrEmpty(Xslt.Xslt))
                 {
-                    foreach (XmlElement es in xmlParam.SelectNodes("browser_param/browser/navigate/file"))
+                    foreach (XmlElement file in xmlParam.SelectNodes("browser_param/browser/navigate/file"))
                     {
                         // Se zadaným typem
-                        if (es.Attributes["type"] != null)
+                        if (file.Attributes["type"] != null)
                         {
-                            switch (es.Attributes["type"].Value.ToLower())
+                            switch (file.Attributes["type"].Value.ToLower())
                             {
                                 // An xml file is ignored once a URL or html page has already been
                                 // chosen as the page to show.
                                 case "xml":     // pokud není místo, kde by se tento soubor použil
                                     if (Helpers.IsNullOrEmpty(xmlAuto))
-                                        Xslt.Xml = es.InnerText.Trim();
+                                        Xslt.Xml = file.InnerText.Trim();
                                     break;
 
                                 case "xslt":
-                                    Xslt.Xslt = es.InnerText.Trim();
+                                    Xslt.Xslt = file.InnerText.Trim();
                                     break;
 
                                 case "html":
                                 case "htm":
                                 case "mht":
-                                    xmlAuto = es.InnerText.Trim();
+                                    xmlAuto = file.InnerText.Trim();
                                     break;
 
                                 default:
-                                    Xslt.AddFile(es.InnerText);
+                                    Xslt.AddFile(file.InnerText);
                                     break;
                             }
                         }
                         // Bez udaného typu, tak se musí rozeznat podle xml, html...
                         else
                         {
-                            Xslt.AddFile(es.InnerText.Trim());
+                            Xslt.AddFile(file.InnerText.Trim());
                         }
                     }
                 }
@@ -230,10 +230,10 @@ namespace EldaBex
                 if (XmlTool.SelectAttribute(xmlParam, "browser_param/browser/dataForm", "url", out url))
                     FillForm.Url = url;
 
-                foreach (XmlElement es
+                foreach (XmlElement field
                     in xmlParam.SelectNodes("browser_param/browser/dataForm/field"))
-                    FillForm.AddField(es.Attributes["name"]?.InnerText,
-                        es.Attributes["value"]?.InnerText);
+                    FillForm.AddField(field.Attributes["name"]?.InnerText,
+                        field.Attributes["value"]?.InnerText);
             }
         }
         #endregion public methods

@@ -221,15 +221,15 @@ namespace valvivex.logger
             var result = sortedFile?.OrderByDescending(key => key.Key);
 
             if (result != null)
-                foreach (var strKey in result)
+                foreach (var entry in result)
                 {
-                    DateTime datTime = File.GetLastWriteTime(strKey.Value);
+                    DateTime datTime = File.GetLastWriteTime(entry.Value);
                     // Keeps files written within the last LogDeleteAfterDay days. With 7 on the
                     // 10th, a file is deleted when its date is before the 3rd.
                     if (datTime.Date < DateTime.Today.Add(-TimeSpan.FromDays(LoggerSettings.Settings.LogDeleteAfterDay)))
                     {
-                        File.Delete(strKey.Value);
-                        Logger.Info("CleanOldFiles.ClearByLongTime " + strKey.Value);
+                        File.Delete(entry.Value);
+                        Logger.Info("CleanOldFiles.ClearByLongTime " + entry.Value);
                     }
                 }
         }
@@ -251,15 +251,15 @@ namespace valvivex.logger
 
             int counter = 0;
             if (result != null)
-                foreach (var strKey in result)
+                foreach (var entry in result)
                 {
                     counter++;
                     // Newest first: with CountConfigPerDay of 3, the fourth newest file and every
                     // older one are deleted.
                     if (counter > LoggerSettings.Settings.CountConfigPerDay)
                     {
-                        File.Delete(strKey.Value);
-                        Logger.Info("CleanOldFiles.ClearByDailyCount " + strKey.Value);
+                        File.Delete(entry.Value);
+                        Logger.Info("CleanOldFiles.ClearByDailyCount " + entry.Value);
                     }
                 }
 
@@ -283,16 +283,16 @@ namespace valvivex.logger
             long sizeFile = 0;
             if (result != null)
 
-                foreach (var strKey in result)
+                foreach (var entry in result)
                 {
-                    sizeFile = sizeFile + new FileInfo(strKey.Value).Length;
+                    sizeFile = sizeFile + new FileInfo(entry.Value).Length;
                     // The running total starts at the newest file, so older files are deleted once
                     // the sum passes the limit. With a limit of 10 MB and files of 4, 4 and 4 MB,
                     // the third one is deleted.
                     if (sizeFile > LoggerSettings.Settings.SizeMbAllLogs * 1024 * 1024)
                     {
-                        File.Delete(strKey.Value);
-                        Logger.Info("CleanOldFiles.ClearByAllSize " + strKey.Value);
+                        File.Delete(entry.Value);
+                        Logger.Info("CleanOldFiles.ClearByAllSize " + entry.Value);
                     }
                 }
         }
@@ -316,15 +316,15 @@ namespace valvivex.logger
 
             if (result != null)
 
-                foreach (var strKey in result)
+                foreach (var entry in result)
                 {
-                    sizeFile = sizeFile + new FileInfo(strKey.Value).Length;
+                    sizeFile = sizeFile + new FileInfo(entry.Value).Length;
                     // Same newest-first running total as ClearByAllSize, but only over files that
                     // match the current stream mask.
                     if (sizeFile > LoggerSettings.Settings.SizeMbLogsPerDay * 1024 * 1024)
                     {
-                        File.Delete(strKey.Value);
-                        Logger.Info("CleanOldFiles.ClearByDailySize " + strKey.Value);
+                        File.Delete(entry.Value);
+                        Logger.Info("CleanOldFiles.ClearByDailySize " + entry.Value);
                     }
                 }
         }
@@ -399,18 +399,18 @@ namespace valvivex.logger
             IAsyncResult asynchResult = callback is FindOldLogsCallback ? asynchResultFind : asynchResultCompress;
             if (asynchResult == null)
                 return true;
-            Boolean waitHandle = asynchResult.AsyncWaitHandle.WaitOne(timeout);
-            if (waitHandle)
+            Boolean completed = asynchResult.AsyncWaitHandle.WaitOne(timeout);
+            if (completed)
             {
                 if (callback is CompressLogCallback)
                 {
                     ((CompressLogCallback)callback).EndInvoke(asynchResult);
-                    return waitHandle;
+                    return completed;
                 }
                 if (callback is FindOldLogsCallback)
                 {
                     ((FindOldLogsCallback)callback).EndInvoke(asynchResult);
-                    return waitHandle;
+                    return completed;
                 }
                 else
                 {
@@ -421,7 +421,7 @@ namespace valvivex.logger
             }
             else
             {
-                return waitHandle;
+                return completed;
             }
         }
         #endregion
