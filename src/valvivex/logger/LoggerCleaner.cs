@@ -97,7 +97,7 @@ namespace valvivex.logger
                 foreach (String fileName in Directory.GetFiles(LoggerSettings.Settings.PathLog, fileMask + ".log"))
                 {
                     //najdu aktualni soubor pro archive
-                    string baseName = Path.GetFileNameWithoutExtension(String.Format("{0}.log", Assembly.GetExecutingAssembly().GetName().Name.Replace('.', '_'))); //log_datum_index_partial.zip
+                    string baseName = Path.GetFileNameWithoutExtension(fileLog); //log_datum_index_partial.zip
                     string mask = String.Format("{0}_{1}", baseName, DateTime.Today.AddDays(-i).ToString("yyyyMMdd"));
                     string fileLogName = mask.Replace("*", "");
 
